@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace CaldeBex {
+
+	public class ReleaseNotes : Form {
+		private RichTextBox rtbNotes;
+		private Button cmdOK;
+  		#region Private Fields
+
+		private System.ComponentModel.Container components;
+
+		#endregion Private Fields
+
+		#region Private Methods
+
+        private void DoMyInitializations(String root_url) {
+			String s1 = null;
+			this.rtbNotes.Text = "Please wait. Loading...";
+			try {
+				WebClient _myWebClient = new WebClient();
+				Uri uri1 = new Uri(root_url + "/" + "products/lens_controller/release_notes/Mellaria Release Notes.rtfd/TXT.rtf");
+				_myWebClient.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
+				// Outer loop in case we do not get valid notes
+				for (int i = 0; i < 2; i++) {
+					Stream stream = _myWebClient.OpenRead(uri1);
+					StreamReader sr = new StreamReader(stream);
+					s1 = sr.ReadToEnd();
+					stream.Close();
+					sr.Close();
+					// Both attempts returning an empty body fall through to the error message
+					// below.
+					if (s1 != null && s1 != "") {
+						break;
+					}
+				}
+				if (s1 != null && s1 != "") {
+					this.rtbNotes.Rtf = Module1.DeleteRTFTag(s1, "mellaria450.bmp", 2);
+				} else {
+					this.rtbNotes.Text = "There was an error while retrieving the release notes from the server.";
+				}
+			} catch (Exception) {
+				this.rtbNotes.Text = "There was an error while retrieving the release notes from the server.";
+			}
+		}
+
+		#endregion Private Methods
+
+  		#region Public Constructors
+
+		public ReleaseNotes(String root_url) {
+            bool flag1 = false;
+			try {
+				this.InitializeComponent();
+				this.DoMyInitializations(root_url);
+				flag1 = true;
+			} finally {
+				if (flag1==false) {
+					base.Dispose(true);
+				}
+			}
+		}
+
+		#endregion Public Constructors
+
+		#region Protected Methods
+
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
+ 				try {
+					System.ComponentModel.Container cont1 = this.components;
+					if (cont1 != null) {
+						((IDisposable)cont1).Dispose();
+					}
+				} finally {
+					// Runs even when disposing the components throws.
+					base.Dispose(true);
+				}
+			} else {
+				base.Dispose(false);
+			}
+		}
+
+		#endregion Protected Methods
+
+		#region Private Methods
+
+		private void InitializeComponent() {
+			System.Drawing.Color color = System.Drawing.SystemColors.Window;
+			this.rtbNotes = new System.Windows.Forms.RichTextBox();
+            this.cmdOK = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			this.rtbNotes.BackColor = color;
+			this.rtbNotes.Location = new System.Drawing.Point(15, 20);
+			this.rtbNotes.Name = "rtbNotes";
+			this.rtbNotes.ReadOnly = true;
+			this.rtbNotes.Size = new System.Drawing.Size(520, 520);
+			this.rtbNotes.TabIndex = 0;
+			this.rtbNotes.Text = "";
+			this.cmdOK.Location = new System.Drawing.Point(460, 561);
+			this.cmdOK.Name = "cmdOK";
+			this.cmdOK.Size = new System.Drawing.Size(75, 23);
+			this.cmdOK.TabIndex = 1;
+			this.cmdOK.Text = "OK";
+			this.cmdOK.UseVisualStyleBackColor = true;
+			this.cmdOK.Click += new System.EventHandler(cmdOK_Click);
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(552, 596);
+			this.Controls.Add(this.cmdOK);
+			this.Controls.Add(this.rtbNotes);
+			this.MinimumSize = new System.Drawing.Size(260, 300);
+			this.Name = "ReleaseNotes";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Release Notes";
+			this.SizeChanged += new System.EventHandler(ReleaseNotes_SizeChanged);
+			this.ResumeLayout(false);
+		}
+
+		private void ReleaseNotes_SizeChanged(Object sender, System.EventArgs e) {
+			// Leaves a 40 px width and 110 px height margin: a 600x700 form gives a 560x590 box
+			// and the button at (500, 630).
+			this.rtbNotes.Size = new System.Drawing.Size(this.Size.Width - 40, this.Size.Height - 110);
+            this.cmdOK.Location = new System.Drawing.Point(this.Size.Width - 100, this.Size.Height - 70);
+        }
+
+        private void cmdOK_Click(Object sender, System.EventArgs e) {
+            this.Close();
+        }
+
+		#endregion Private Methods
+	}
+}
