@@ -51,7 +51,7 @@ namespace CaldeBex
                         labelWidth = m_apertureLabels[i].Width;
                         Point labelPoint;
                         labelPoint = new Point(trkAperture.GetPixelPositionFromValue(i + 1) + (trkAperture.Location.X - (labelWidth / 2)),
-                                               trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.BothTrackBarSide) +
+                                               trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.Both) +
                                                trkAperture.Location.Y + trkAperture.TickHeight);
                         m_apertureLabels[i].Location = labelPoint;
                     }
@@ -70,7 +70,7 @@ namespace CaldeBex
                     labelWidth = m_apertureLabels[m_lastHighlightedLabel - 1].Width;
                     Point labelPoint;
                     labelPoint = new Point(trkAperture.GetPixelPositionFromValue(m_lastHighlightedLabel) + (trkAperture.Location.X - (labelWidth / 2)),
-                         trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.BothTrackBarSide) +
+                         trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.Both) +
                          trkAperture.Location.Y + trkAperture.TickHeight);
                     m_apertureLabels[m_lastHighlightedLabel - 1].Location = labelPoint;
                 }
@@ -89,7 +89,7 @@ namespace CaldeBex
                     labelWidth = m_apertureLabels[labelnum - 1].Width;
                     Point labelPoint;
                     labelPoint = new Point(trkAperture.GetPixelPositionFromValue(labelnum) + (trkAperture.Location.X - (labelWidth / 2)),
-                         trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.BothTrackBarSide) +
+                         trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.Both) +
                          trkAperture.Location.Y + trkAperture.TickHeight);
                     m_apertureLabels[labelnum - 1].Location = labelPoint;
 
@@ -101,7 +101,7 @@ namespace CaldeBex
                             // move it down
                             Point newPoint;
                             newPoint = new Point((int)((double)714 * m_graphicsScale),
-                                trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.BothTrackBarSide) +
+                                trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.Both) +
                                 trkAperture.Location.Y + trkAperture.TickHeight + 12);
                             lblMinAperture.Location = newPoint;
                             lblMinAperture.Font = new Font(

@@ -4,7 +4,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using DRAMEREXTimer;
 using System.Timers;
 using System.IO;
 
