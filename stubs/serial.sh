@@ -3,9 +3,15 @@
 # lens_controller.py on the device end, so the program can run without the hardware.
 #   serial.sh start DIR COMn [controller args...]   -> host opens DIR/COMn
 #   serial.sh stop DIR COMn
+#   serial.sh build                                 -> only builds the shim
 # Run the program with LD_PRELOAD=stubs/build/ioctl_shim.so so SerialPort.Open works on a pty.
 here=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)
 cmd=$1 dir=$2 port=$3
+so=$here/build/ioctl_shim.so
+if [ ! -e "$so" ] || [ "$here/ioctl_shim.c" -nt "$so" ]; then
+    mkdir -p "$here/build" && gcc -shared -fPIC -o "$so" "$here/ioctl_shim.c" -ldl || exit 1
+fi
+[ "$cmd" = build ] && exit 0
 if [ -z "$cmd" ] || [ -z "$dir" ] || [ -z "$port" ]; then
     echo "usage: $0 start|stop DIR COMn [controller args...]" >&2; exit 2
 fi
@@ -24,10 +30,6 @@ wait_for() {  # wait up to 5 s for all given paths to exist
 
 case $cmd in
 start)
-    so=$here/build/ioctl_shim.so
-    if [ ! -e "$so" ] || [ "$here/ioctl_shim.c" -nt "$so" ]; then
-        mkdir -p "$here/build" && gcc -shared -fPIC -o "$so" "$here/ioctl_shim.c" -ldl || exit 1
-    fi
     rm -f "$base.ctl"
     socat pty,raw,echo=0,link="$base" pty,raw,echo=0,link="$base.device" \
         </dev/null >>"$base.log" 2>&1 &

@@ -133,7 +133,8 @@ partial class SerialComms : IDisposable
         // ignore list is then not consulted.
         if (pport != -1)
         {
-            //Only consider the specified port
+            //Only consider the specified port, even when no port was listed
+            Array.Resize(ref port_name, Math.Max(port_name.Length, 1));
             port_name[0] = "COM" + pport.ToString();
             number_of_ports = 1;
         }

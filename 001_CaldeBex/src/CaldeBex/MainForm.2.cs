@@ -152,9 +152,8 @@ namespace CaldeBex
                     }
                     else
                     {
-                        // An input of 10 or more sends 50, not 10, so the stated range of 1 to 10
-                        // is not what is enforced here. Inputs from 1 to 9 pass through unchanged.
-                        targetSpeed = 50;
+                        // An input of 10 or more is held at the top of the range.
+                        targetSpeed = 10;
                     }
                     
                 }
