@@ -1,11 +1,15 @@
 /* Stand-in helper: LD_PRELOAD shim so Mono's SerialPort can open a pty that stands in
  * for a serial lens controller. SerialPort.Open sets modem-control lines, which a pty
- * refuses with ENOTTY; these requests are turned into successes here. */
+ * refuses with ENOTTY; these requests are turned into successes here. A pty also has no
+ * wire: a new baud rate would apply before the bytes written just before it reach the
+ * other end, so a settings change first waits as a UART's transmit buffer drains. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
 #include <stdarg.h>
 #include <sys/ioctl.h>
+#include <termios.h>
+#include <unistd.h>
 
 int ioctl(int fd, unsigned long req, ...)
 {
@@ -24,4 +28,13 @@ int ioctl(int fd, unsigned long req, ...)
         return 0;
     }
     return r;
+}
+
+int tcsetattr(int fd, int action, const struct termios *t)
+{
+    static int (*real)(int, int, const struct termios *);
+    if (!real)
+        real = (int (*)(int, int, const struct termios *))dlsym(RTLD_NEXT, "tcsetattr");
+    usleep(50000);
+    return real(fd, action, t);
 }

@@ -255,6 +255,7 @@ class Controller:
         self.rx, self.xm_count, self.xm_data, self.xm_block = 'xmodem', count, b'', 1
         self.xm_kind, self.xm_fail = self.xm_fail, None
         self.xm_first, self.xm_last = True, time.monotonic()
+        self.xm_nak = self.xm_last
         self.write(bytes([NAK]))
 
     def xmodem_end(self, msg):
@@ -361,6 +362,9 @@ class Controller:
                 self.ut_total += 100
                 t = self.ut_total
                 self.send('ut:%d:%d:%d' % (t, t // 1000, t // 2500))
+        if self.rx == 'xmodem' and self.xm_first and now - self.xm_nak >= 1:
+            self.xm_nak = now      # a receiver repeats its NAK until the first block comes
+            self.write(bytes([NAK]))
         if self.rx == 'xmodem' and now - self.xm_last > 10:
             self.buf = b''
             self.xmodem_end('xmodem timeout')

@@ -29,6 +29,7 @@ namespace Tests
             {
                 marshal = new Control();
                 IntPtr handle = marshal.Handle;
+                Dialogs.Start();
                 ready.Set();
                 Application.Run();
             });
@@ -77,24 +78,33 @@ namespace Tests
     }
 
     /// <summary>
-    /// Answers the modal dialogs the program opens: message boxes are recorded and closed, file
-    /// dialogs get the next queued path, and other dialogs go to OnDialog.
+    /// Answers the modal dialogs the program opens, all through the run: message boxes are
+    /// recorded and closed, file dialogs get the next queued path, and other dialogs go to
+    /// OnDialog.
     /// </summary>
-    class Dialogs : IDisposable
+    static class Dialogs
     {
-        public readonly List<string> Messages = new List<string>();
-        public readonly Queue<string> Files = new Queue<string>();
-        public Func<Form, bool> OnDialog;
-        private readonly System.Windows.Forms.Timer m_timer = new System.Windows.Forms.Timer();
+        public static readonly List<string> Messages = new List<string>();
+        public static readonly Queue<string> Files = new Queue<string>();
+        public static Func<Form, bool> OnDialog;
+        private static System.Windows.Forms.Timer s_timer;
 
-        public Dialogs()
+        public static void Start()
         {
-            m_timer.Interval = 100;
-            m_timer.Tick += Answer;
-            m_timer.Start();
+            s_timer = new System.Windows.Forms.Timer();
+            s_timer.Interval = 100;
+            s_timer.Tick += Answer;
+            s_timer.Start();
         }
 
-        private void Answer(object sender, EventArgs e)
+        public static void Reset()
+        {
+            Messages.Clear();
+            Files.Clear();
+            OnDialog = null;
+        }
+
+        private static void Answer(object sender, EventArgs e)
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
@@ -115,15 +125,9 @@ namespace Tests
             }
         }
 
-        public bool WaitForMessage(string text, int milliseconds = 15000)
+        public static bool WaitForMessage(string text, int milliseconds = 15000)
         {
             return Ui.WaitFor(() => Messages.Any(m => m.Contains(text)), milliseconds);
-        }
-
-        public void Dispose()
-        {
-            m_timer.Stop();
-            m_timer.Dispose();
         }
     }
 
@@ -212,6 +216,7 @@ namespace Tests
             {
                 File.Delete(SettingsFile);
             }
+            Dialogs.Reset();
             CaldeBex.MainForm form = new CaldeBex.MainForm(args);
             form.Show();
             Application.DoEvents();
