@@ -56,7 +56,7 @@ class Controller:
         self.library_present = True
         self.verbose = self.legacy = False
         self.baud = a.baud
-        self.gpio = [0, 0]         # 0 = low output, 1 = high output, 2 = input
+        self.gpio = [2, 2]         # 0 = low output, 1 = high output, 2 = input (as at power-up)
         self.level = [False, False]
         self.manual_focus = False
         self.ut_running, self.ut_total, self.ut_next = False, 0, 0.0

@@ -154,7 +154,10 @@ namespace Tests
 
         public void Send(string line)
         {
-            File.AppendAllText(Bin + "/COM3.ctl", line + "\n");
+            using (StreamWriter fifo = new StreamWriter(new FileStream(Bin + "/COM3.ctl", FileMode.Open, FileAccess.Write)))
+            {
+                fifo.Write(line + "\n");
+            }
         }
 
         public string Log
