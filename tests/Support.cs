@@ -111,7 +111,7 @@ namespace Tests
                 if (form.GetType().Name == "MessageBoxForm")
                 {
                     Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                    form.Close();
+                    form.Controls.OfType<Button>().First().PerformClick();
                 }
                 else if ((form.GetType().Name == "DialogForm") && (Files.Count > 0))
                 {
