@@ -41,7 +41,8 @@ namespace Tests
                 Assert.False(Find<GroupBox>(form, "grpAperture").Visible);
                 Assert.True(Find<GroupBox>(form, "grpFocus").Top < apertureTop);
                 form.Location = new Point(40, 50);
-                Close(form);
+                Call(form, "exitToolStripMenuItem_Click", null, null);
+                form.Dispose();
 
                 form = Start(true, "-noautodetect");
                 Assert.False(Find<GroupBox>(form, "grpAperture").Visible);
