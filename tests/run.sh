@@ -19,5 +19,5 @@ cd "$bin"
 status=0
 MONO_IOMAP=all LD_PRELOAD=$here/../stubs/build/ioctl_shim.so mono xunit.console.exe Tests.dll -parallel none -noshadow "$@" || status=$?
 "$here/../stubs/update_server/update_server.sh" stop "$bin/Logs"
-[ -z "$xvfb" ] || kill $xvfb 2>/dev/null
+[ -z "$xvfb" ] || kill $xvfb 2>/dev/null || true
 exit $status
