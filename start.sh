@@ -10,10 +10,16 @@ bin=$here/001_CaldeBex/bin/Debug/net48
 mkdir -p "$bin/Logs"
 "$here/stubs/update_server/update_server.sh" start "$bin/Logs"
 "$here/stubs/serial.sh" start "$bin" COM3 $CONTROLLER_ARGS || exit 1
-trap '"$here/stubs/serial.sh" stop "$bin" COM3; "$here/stubs/update_server/update_server.sh" stop "$bin/Logs"' EXIT
+cleanup() {
+    "$here/stubs/serial.sh" stop "$bin" COM3
+    "$here/stubs/update_server/update_server.sh" stop "$bin/Logs"
+    [ -z "$xvfb" ] || kill $xvfb
+}
+trap cleanup EXIT
+trap exit INT TERM
 if [ -z "$DISPLAY" ]; then
     Xvfb :77 -screen 0 1280x1024x24 >/dev/null 2>&1 &
-    trap '"$here/stubs/serial.sh" stop "$bin" COM3; "$here/stubs/update_server/update_server.sh" stop "$bin/Logs"; kill '$!'' EXIT
+    xvfb=$!
     export DISPLAY=:77
     sleep 1
 fi
