@@ -11,10 +11,12 @@ CMD=$1; mkdir -p "$2"; LOGDIR="$(cd "$2" && pwd)"; PIDFILE="$LOGDIR/update_serve
 
 port_open() { python3 -c 'import socket,sys; socket.create_connection(("127.0.0.1",443),1).close()' 2>/dev/null; }
 
+# Each CA gets its own name: Mono picks an issuer by name, so an older one left trusted
+# under the same name would hide it.
 make_certs() {
   mkdir -p "$BUILD"; cd "$BUILD"
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout ca.key -out ca.pem \
-    -subj "/CN=Lens Vendor Stand-in CA" -addext "basicConstraints=critical,CA:TRUE" \
+    -subj "/CN=Lens Vendor Stand-in CA $(date +%s)" -addext "basicConstraints=critical,CA:TRUE" \
     -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -sha256 -keyout server.key -out server.csr -subj "/CN=$HOST" 2>/dev/null
   printf 'basicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\nsubjectAltName=DNS:%s\n' "$HOST" > server.ext
