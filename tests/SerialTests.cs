@@ -13,8 +13,8 @@ namespace Tests
             {
                 Ui.Run(() =>
                 {
-                    var port = new SerialComms();
                     var owner = new Form();
+                    var port = new SerialComms();
                     port.Initialize(owner);
                     Assert.Equal("COM3:115200", port.DetectLensController(new string[0], false, null));
                     Assert.Equal("OK", port.SendCommandWithSingleLineResponse("fa2000"));

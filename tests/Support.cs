@@ -148,8 +148,13 @@ namespace Tests
 
         public static void Shell(string command, string options = "")
         {
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Root + "/stubs/serial.sh\" " + command + " \"" + Bin + "\" COM3 " + options) { UseShellExecute = false });
-            p.WaitForExit();
+            Script("stubs/serial.sh", command + " \"" + Bin + "\" COM3 " + options);
+        }
+
+        // Runs one of the repository's scripts and waits for it.
+        public static void Script(string script, string arguments)
+        {
+            Process.Start(new ProcessStartInfo("bash", "\"" + Root + "/" + script + "\" " + arguments) { UseShellExecute = false }).WaitForExit();
         }
 
         public void Send(string line)

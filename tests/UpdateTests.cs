@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,7 +16,7 @@ namespace Tests
 
         private static void UpdateServer(string command)
         {
-            Process.Start(new ProcessStartInfo("bash", "\"" + Controller.Root + "/stubs/update_server/update_server.sh\" " + command + " \"" + Controller.Bin + "/Logs\"") { UseShellExecute = false }).WaitForExit();
+            Controller.Script("stubs/update_server/update_server.sh", command + " \"" + Controller.Bin + "/Logs\"");
         }
 
         [Fact]
