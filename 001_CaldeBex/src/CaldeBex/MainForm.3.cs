@@ -136,6 +136,7 @@ namespace CaldeBex
         /// </summary>
         private void SetDebugging(string[] args, bool enable)
         {
+            StreamWriter closing = null;
             if (enable && (m_logFile == null))
             {
                 string name = Module1.GetStringArg(args, "debugfile");
@@ -157,12 +158,16 @@ namespace CaldeBex
             }
             else if (!enable && (m_logFile != null))
             {
-                m_programmaticEnableOfDebugLog = false;
-                m_comPort.SetLoggingParameters(false, null, m_programmaticEnableOfMFGLog, m_logFileMFG);
-                m_logFile.Close();
+                closing = m_logFile;
                 m_logFile = null;
+                m_programmaticEnableOfDebugLog = false;
             }
+            // the port lets go of a log before it is closed
             m_comPort.SetLoggingParameters(m_programmaticEnableOfDebugLog, m_logFile, m_programmaticEnableOfMFGLog, m_logFileMFG);
+            if (closing != null)
+            {
+                closing.Close();
+            }
         }
 
         private void UpdateUnitLabels()
