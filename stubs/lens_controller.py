@@ -256,7 +256,8 @@ class Controller:
         self.xm_kind, self.xm_fail = self.xm_fail, None
         self.xm_first, self.xm_last = True, time.monotonic()
         self.xm_nak = self.xm_last
-        self.write(bytes([NAK]))
+        if self.xm_kind != 'silent':
+            self.write(bytes([NAK]))
 
     def xmodem_end(self, msg):
         self.rx = 'cmd'
@@ -283,8 +284,9 @@ class Controller:
             pkt, self.buf = self.buf[:132], self.buf[132:]
             first, self.xm_first = self.xm_first, False
             kind = self.xm_kind
-            if first and kind in ('err', 'error', 'cancel'):
+            if first and kind in ('err', 'error', 'overlap', 'cancel'):
                 self.write({'err': b'ERR17\r', 'error': b'Error:38:Bad image\r',
+                            'overlap': b'Error:37:Image overlaps\r',
                             'cancel': bytes([CAN, CAN])}[kind])
                 self.xmodem_end('xmodem aborted (injected %s)' % kind)
                 return True
@@ -333,7 +335,7 @@ class Controller:
             elif cmd == 'input' and len(arg) == 2 and arg[0] in ('0', '1') and arg[1] in ('high', 'low'):
                 self.level[int(arg[0])] = arg[1] == 'high'
                 self.send(self.flags())
-            elif cmd == 'xmodem-fail' and arg and arg[0] in ('nak', 'err', 'error', 'cancel'):
+            elif cmd == 'xmodem-fail' and arg and arg[0] in ('nak', 'err', 'error', 'overlap', 'cancel', 'silent'):
                 self.xm_fail = arg[0]
             elif cmd == 'ut-total' and arg:
                 self.ut_total = int(arg[0])
@@ -362,7 +364,7 @@ class Controller:
                 self.ut_total += 100
                 t = self.ut_total
                 self.send('ut:%d:%d:%d' % (t, t // 1000, t // 2500))
-        if self.rx == 'xmodem' and self.xm_first and now - self.xm_nak >= 1:
+        if self.rx == 'xmodem' and self.xm_first and self.xm_kind != 'silent' and now - self.xm_nak >= 1:
             self.xm_nak = now      # a receiver repeats its NAK until the first block comes
             self.write(bytes([NAK]))
         if self.rx == 'xmodem' and now - self.xm_last > 10:

@@ -57,8 +57,15 @@ namespace Tests
                     Assert.Equal(-17, port.DoLibraryUpdate(image, progress, true));
                     controller.Send("xmodem-fail error");
                     Assert.Equal(-38, port.DoLibraryUpdate(image, progress, true));
+                    controller.Send("xmodem-fail overlap");
+                    Assert.Equal(-37, port.DoLibraryUpdate(image, progress, true));
                     controller.Send("xmodem-fail cancel");
                     Assert.Equal(-11, port.DoLibraryUpdate(image, progress, true));
+                    // replies are read as lines again once the transfer has ended
+                    Assert.Equal("11042", port.SendCommandWithSingleLineResponse("sn 1"));
+                    // a controller that never asks for the first block ends the upload as timed out
+                    controller.Send("xmodem-fail silent");
+                    Assert.Equal(-30, port.DoLibraryUpdate(image, progress, true));
                     port.ShutDown();
                 }
                 // a controller that keeps refusing blocks ends the upload after its retries

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Xunit;
 using static Tests.Program;
@@ -36,6 +37,7 @@ namespace Tests
                     Assert.Equal("My Library Version: 20a", Find<Label>(updates, "lblMyLibVersion").Text);
                     Assert.Equal("Current Library Version: 21a", Find<Label>(updates, "lblCurrentLibVersion").Text);
                     Assert.Equal("A Newer Version of the Library is Available", Find<Label>(updates, "lblLibraryStatus").Text);
+                    Assert.Equal(SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol);
 
                     Dialogs.Files.Enqueue(saved);
                     Click(updates, "cmdSaveLibrary");

@@ -727,10 +727,18 @@ partial class SerialComms : IDisposable
         m_xmodemResponse = 0;
 
         // Blocks are sent only after the receiver's first NAK (0x15), the XMODEM signal to start a
-        // checksum-mode transfer.
+        // checksum-mode transfer. With no NAK within 10 s the upload ends as timed out.
+        Stopwatch naktimer = Stopwatch.StartNew();
         do
         {
             Thread.Sleep(10);
+            if (naktimer.ElapsedMilliseconds > 10000)
+            {
+                m_triggerXModemReceiveMode = false;
+                m_inXModemReceiveMode = false;
+                m_xmodemHistory = null;
+                return (-30);
+            }
         } while (m_xmodemResponse != 0x15);
 
         int resendcount = 0;
@@ -903,7 +911,7 @@ partial class SerialComms : IDisposable
                             return -30;
                         }
 
-                        if (err199.Equals("Image overlap"))
+                        if (err199.Equals("Image overlaps"))
                         {
                             return -37;
                         }
@@ -935,6 +943,7 @@ partial class SerialComms : IDisposable
                         {
                             return -44;
                         }
+                        return -34; //Unknown
                     }
                     else
                     {
@@ -948,6 +957,9 @@ partial class SerialComms : IDisposable
                     if (m_xmodemHistory.ToString().Contains("24::24"))
                     {
                         Module1.DebugPrintWithLogging("(Client has terminated Xmodem with an error.)", 2, m_logFile, m_programmaticEnableOfDebugLog);
+                        m_triggerXModemReceiveMode = false;
+                        m_inXModemReceiveMode = false;
+                        m_xmodemHistory = null;
                         return -11;
                     }
                     Module1.DebugPrintWithLogging("(Unexpected response from Xmodem client, attempting to clear xmodem...)", 2, m_logFile, m_programmaticEnableOfDebugLog);
@@ -1688,7 +1700,7 @@ partial class SerialComms : IDisposable
             else
             {
                 Module1.DebugPrintWithLogging("(QP command not supported at depth " + depth + ")", 2, m_logFile, m_programmaticEnableOfDebugLog);
-                SendCommandWithSingleLineResponse("\rrouteesc," + (depth), 50);
+                SendCommandWithSingleLineResponse("\rrouteesc," + (depth - 1), 50);
                 Module1.DebugPrintWithLogging("(Exiting ScanDeviceChain at depth " + depth + ")", 2, m_logFile, m_programmaticEnableOfDebugLog);
             }
         }

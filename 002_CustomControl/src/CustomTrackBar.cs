@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace CustomControl
 {
     [ToolboxBitmap(typeof(TrackBar))]
-    [DefaultValue("Value"), DefaultEvent("ValueChanged")]
+    [DefaultProperty("Value"), DefaultEvent("Scroll")]
     public class CustomTrackBar : Control
     {
         public delegate void MaximumChangedDelegate(object sender, EventArgs e);

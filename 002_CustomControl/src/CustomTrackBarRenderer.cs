@@ -68,8 +68,11 @@ namespace CustomControl {
       }
 
       _trackBar = trackBar;
-      // Copies the resource into a new Bitmap held for the renderer's lifetime.
-      _default_slider_graphic = new Bitmap(Properties.Resources.TrackPointer);
+      // Copies the resource into a new Bitmap held for the renderer's lifetime; the resource's own
+      // copy is released at once.
+      using (Bitmap pointer = Properties.Resources.TrackPointer) {
+        _default_slider_graphic = new Bitmap(pointer);
+      }
     }
 
     ///<summary>

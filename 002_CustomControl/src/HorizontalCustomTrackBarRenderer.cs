@@ -159,7 +159,7 @@ namespace CustomControl {
               g.FillRectangle(highlight_area,
                               g.ClipBounds.X + pixel_from,
                               g.ClipBounds.Y + 2,
-                              g.ClipBounds.X + pixel_to,
+                              pixel_to - pixel_from,
                               g.ClipBounds.Height - 3);
             }
           }
@@ -245,9 +245,9 @@ namespace CustomControl {
         // Number spreads NumTicks evenly across TickFieldWidth. For example, 5 ticks over 100 px
         // are placed 25 px apart.
         num_checks = _trackBar.NumTicks;
-        delta = (double)(_trackBar.TickFieldWidth) / (double)(num_checks - 1);
-
         if (num_checks <= 2) num_checks = 2;
+
+        delta = (double)(_trackBar.TickFieldWidth) / (double)(num_checks - 1);
       } else if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Custom) {
         if (tick_array != null) {
           num_checks = tick_array.Length;
@@ -390,6 +390,7 @@ namespace CustomControl {
             slider.Height,
             GraphicsUnit.Pixel,
             att);
+      att.Dispose();
     }
 
     ///<summary>

@@ -1327,6 +1327,7 @@ namespace CaldeBex
             aboutbox.pctMellariaEngineering.Image = ((System.Drawing.Image)resources.GetObject("pictureBox1.Image"));
 
             aboutbox.ShowDialog();
+            aboutbox.Dispose();
         }
         #endregion
 

@@ -21,13 +21,13 @@ namespace CaldeBex {
 			String s1 = null;
 			this.rtbNotes.Text = "Please wait. Loading...";
 			try {
-				WebClient _myWebClient = new WebClient();
+				using WebClient _myWebClient = new WebClient();
 				Uri uri1 = new Uri(root_url + "/" + "products/lens_controller/release_notes/Mellaria Release Notes.rtfd/TXT.rtf");
 				_myWebClient.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
 				// Outer loop in case we do not get valid notes
 				for (int i = 0; i < 2; i++) {
-					Stream stream = _myWebClient.OpenRead(uri1);
-					StreamReader sr = new StreamReader(stream);
+					using Stream stream = _myWebClient.OpenRead(uri1);
+					using StreamReader sr = new StreamReader(stream);
 					s1 = sr.ReadToEnd();
 					stream.Close();
 					sr.Close();

@@ -205,7 +205,7 @@ namespace CaldeBex
 			m_libraryLetterVersion = libletterversion;
 			m_libraryVersion = library_version;
 
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(Module1.ValidateServerCertificate);
 		}
 
@@ -221,7 +221,7 @@ namespace CaldeBex
 
 			ftpContent = null;
 
-			WebClient client = new WebClient();
+			using WebClient client = new WebClient();
 
 			client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
 
@@ -232,8 +232,8 @@ namespace CaldeBex
 				for(attempt=0; attempt<2; attempt++)
 				{
 					// attempt to download the version file
-					Stream stream = client.OpenRead(file);
-					StreamReader reader = new StreamReader(stream);
+					using Stream stream = client.OpenRead(file);
+					using StreamReader reader = new StreamReader(stream);
 					ftpContent = reader.ReadToEnd();
 					stream.Close();
 					reader.Close();
@@ -318,7 +318,7 @@ namespace CaldeBex
 
 
 
-			WebClient client = new WebClient();
+			using WebClient client = new WebClient();
 
 			client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
 
@@ -329,8 +329,8 @@ namespace CaldeBex
 				for(attempt=0; attempt<2; attempt++)
 				{
 					// attempt to download the version file
-					Stream stream = client.OpenRead(file);
-					StreamReader reader = new StreamReader(stream);
+					using Stream stream = client.OpenRead(file);
+					using StreamReader reader = new StreamReader(stream);
 					ftpContent = reader.ReadToEnd();
 					stream.Close();
 					reader.Close();

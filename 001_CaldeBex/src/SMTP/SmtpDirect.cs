@@ -46,7 +46,7 @@ namespace SMTP {
 					}
 				}
 			}
-			s.Receive(Rs, 0, s.Available, SocketFlags.None);
+			s.Receive(Rs, 0, Math.Min(s.Available, Rs.Length), SocketFlags.None);
 			// The reply code is the first three characters; text not starting with three digits
 			// makes Convert.ToInt32 throw.
 			return (Convert.ToInt32(enc.GetString(Rs).Substring(0, 3)) == response_expected);
