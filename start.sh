@@ -5,8 +5,8 @@
 #   ./start.sh [program switches...]
 #   CONTROLLER_ARGS="--lens 50 --revision 17" ./start.sh    (stand-in controller options)
 here=$(cd "$(dirname "$0")" && pwd)
-bin=$here/001_CaldeBex/bin/Debug/net48
-[ -e "$bin/CaldeBex.exe" ] || dotnet build "$here/001_CaldeBex/CaldeBex.csproj" || exit 1
+bin=$here/CaldeBex/bin/Debug/net48
+[ -e "$bin/CaldeBex.exe" ] || dotnet build "$here/CaldeBex/CaldeBex.csproj" || exit 1
 mkdir -p "$bin/Logs"
 "$here/stubs/update_server/update_server.sh" start "$bin/Logs"
 "$here/stubs/serial.sh" start "$bin" COM3 $CONTROLLER_ARGS || exit 1
