@@ -98,7 +98,7 @@ namespace Tests
                 Dialogs.OnDialog = dialog =>
                 {
                     version = Find<Label>(dialog, "lblVersion").Text;
-                    logo = ((CaldeBex.x_AboutForm)dialog).pctMellariaEngineering.Image != null;
+                    logo = ((CaldeBex.AboutForm)dialog).pctMellariaEngineering.Image != null;
                     dialog.Close();
                     return true;
                 };

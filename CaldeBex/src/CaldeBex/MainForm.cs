@@ -1321,7 +1321,7 @@ namespace CaldeBex
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            x_AboutForm aboutbox = new x_AboutForm();
+            AboutForm aboutbox = new AboutForm();
 
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             aboutbox.pctMellariaEngineering.Image = ((System.Drawing.Image)resources.GetObject("pictureBox1.Image"));

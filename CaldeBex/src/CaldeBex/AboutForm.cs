@@ -6,14 +6,14 @@ namespace CaldeBex
     /// <summary>
     /// The About box; the main form fills in the logo.
     /// </summary>
-    public class x_AboutForm : Form
+    public class AboutForm : Form
     {
         public PictureBox pctMellariaEngineering;
         private Label lblProduct;
         private Label lblVersion;
         private Button cmdOK;
 
-        public x_AboutForm()
+        public AboutForm()
         {
             InitializeComponent();
             lblVersion.Text = "Version " + Module1.GetApplicationVersion();
@@ -58,7 +58,7 @@ namespace CaldeBex
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "x_AboutForm";
+            this.Name = "AboutForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "About";
             ((System.ComponentModel.ISupportInitialize)(this.pctMellariaEngineering)).EndInit();
