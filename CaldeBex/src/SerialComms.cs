@@ -9,7 +9,6 @@ using System.Management; // Requires "System.Management.dll"
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,7 +17,7 @@ public delegate void SerialPortEventHandler(int eventtype, string message);
 
 partial class SerialComms : IDisposable
 {
-    private const uint FIRMWARE_LIBRARY_UPDATE_DATA_SIZE3 = 128;
+    private const uint FIRMWARE_LIBRARY_UPDATE_DATA_SIZE = 128;
     private const uint FIRMWARE_LIBRARY_UPDATE_HEADER_SIZE = 3;
     private const byte XMODEM_BYTE_SOH = 0x01;
     private const byte XMODEM_BYTE_EOT = 0x04;
@@ -72,10 +71,10 @@ partial class SerialComms : IDisposable
         m_checkerThread.Start(mainform);
     }
 
-    public string DetectLensController(string[] args, [MarshalAs(UnmanagedType.U1)]bool extended_baud_rates, StringCollection ports_to_ignore)
+    public string DetectLensController(string[] args, bool extended_baud_rates, StringCollection ports_to_ignore)
     {
         bool done = false;
-        bool done2 = false;
+        bool legacyAdapterFound = false;
         Exception exception = null;
         string[] port_name = new string[0];
         int iterations;
@@ -178,13 +177,13 @@ partial class SerialComms : IDisposable
                 {
                     // Ignored ports are matched by their full decorated name. Setting j to
                     // number_of_bauds skips every rate for that port.
-                    if (((pport == -1) && (ports_to_ignore != null) && (ports_to_ignore.Contains(port_name[i].ToString()))))
+                    if (((pport == -1) && (ports_to_ignore != null) && (ports_to_ignore.Contains(port_name[i]))))
                     {
                         j = number_of_bauds;
                     }
                     else
                     {
-                        m_serialPort.PortName = GetPortNameFromDecoratedName(port_name[i].ToString());
+                        m_serialPort.PortName = GetPortNameFromDecoratedName(port_name[i]);
                         if (m_serialPort.PortName == "")
                         {
                             j = number_of_bauds;
@@ -196,7 +195,7 @@ partial class SerialComms : IDisposable
                             Module1.DebugPrintWithLogging("(Checking port " + m_serialPort.PortName + " at baud " + baud_rate[j] + ")", 2, m_logFile, m_programmaticEnableOfDebugLog);
                             // Event -4 reports each port:baud pair tried, -7 the attempt number,
                             // and -5 a legacy adapter.
-                            this.raise_OnSerialEvent(-4, GetPortNameFromDecoratedName(port_name[i].ToString()) + ":" + baud_rate[j]);
+                            this.RaiseSerialEvent(-4, GetPortNameFromDecoratedName(port_name[i]) + ":" + baud_rate[j]);
                             try
                             {
                                 if (!m_serialPort.IsOpen)
@@ -211,7 +210,7 @@ partial class SerialComms : IDisposable
                             }
                             for (iterations = 1; iterations <= 5 && !m_shuttingDown; iterations++)
                             {
-                                this.raise_OnSerialEvent(-7, iterations.ToString());
+                                this.RaiseSerialEvent(-7, iterations.ToString());
                                 // These setup commands are sent with a zero timeout, without
                                 // waiting for a reply, before "vs" probes for the controller.
                                 SendCommand("\rrouteesc,0", 0);
@@ -241,8 +240,8 @@ partial class SerialComms : IDisposable
                                         }
                                         if (m_returnedLines[k].Contains("EF-232 Lens Adapter"))
                                         {
-                                            this.raise_OnSerialEvent(-5, GetPortNameFromDecoratedName(port_name[i].ToString()) + ":" + baud_rate[j]);
-                                            done2 = true;
+                                            this.RaiseSerialEvent(-5, GetPortNameFromDecoratedName(port_name[i]) + ":" + baud_rate[j]);
+                                            legacyAdapterFound = true;
                                             break;
                                         }
                                     }
@@ -250,7 +249,7 @@ partial class SerialComms : IDisposable
                                     {
                                         break;
                                     }
-                                    if (done2)
+                                    if (legacyAdapterFound)
                                     {
                                         break;
                                     }
@@ -277,17 +276,17 @@ partial class SerialComms : IDisposable
                 catch (Exception ex)
                 {
                 }
-                if (done || done2)
+                if (done || legacyAdapterFound)
                 {
                     break;
                 }
             }
-            if (done || done2)
+            if (done || legacyAdapterFound)
             {
                 break;
             }
         }
-        if (done || done2)
+        if (done || legacyAdapterFound)
         {
             m_portShouldBeOpen = true;
         }
@@ -298,9 +297,9 @@ partial class SerialComms : IDisposable
             {
                 // i and j still point at the matching port and rate after the breaks, giving for
                 // example "COM3:115200".
-                return (GetPortNameFromDecoratedName(port_name[i].ToString()) + ":" + baud_rate[j]);
+                return (GetPortNameFromDecoratedName(port_name[i]) + ":" + baud_rate[j]);
             }
-            if (done2)
+            if (legacyAdapterFound)
             {
                 return ("Legacy only");
             }
@@ -309,7 +308,7 @@ partial class SerialComms : IDisposable
             string result = "None";
             if (pport != -1)
             {
-                result = result + ": On Port " + GetPortNameFromDecoratedName(port_name[0].ToString());
+                result = result + ": On Port " + GetPortNameFromDecoratedName(port_name[0]);
             }
             if (pbaud != -1)
             {
@@ -384,15 +383,15 @@ partial class SerialComms : IDisposable
         return SendCommandWithSingleLineResponse("\r\rlv 1", 2000);
     }
 
-    public void GetBasicInfo(s_controllerInfo s)
+    public void GetBasicInfo(s_controllerInfo info)
     {
-        s.nolibrary = false;
-        s.nodevice = false;
-        GetLibraryNumericalVersion(s);
+        info.nolibrary = false;
+        info.nodevice = false;
+        GetLibraryNumericalVersion(info);
         bool supportsHiddenM5 = false;
         // Revisions below 18, including -1 for no library, take the bootloader path. Newer ones
         // answer "bv" directly.
-        if (s.libraryrevision < 18)
+        if (info.libraryrevision < 18)
         {
             //You can't query 16-bit devices while they're in bootloader, so initially just try issuing a SW command and see what happens.
             SendCommandWithSingleLineResponse("\rtu0", 50);
@@ -411,28 +410,28 @@ partial class SerialComms : IDisposable
             if (response.StartsWith("s:BEv"))
             {
                 // Skips the 5-character "s:BEv" prefix; the rest is the software revision.
-                s.swrev = response.Substring(5);
+                info.swrev = response.Substring(5);
             }
             else
             {
-                s.swrev = "Error";
+                info.swrev = "Error";
             }
-            if (s.libraryrevision == -1)
-                s.nolibrary = true;
+            if (info.libraryrevision == -1)
+                info.nolibrary = true;
 
             supportsHiddenM5 = true;
         }
         else
         {
-            s.swrev = SendCommandWithSingleLineResponse("bv", 50);
+            info.swrev = SendCommandWithSingleLineResponse("bv", 50);
             supportsHiddenM5 = false;
         }
 
 
 
 
-        s.hwrev = SendCommandWithSingleLineResponse("hv", 50);
-        s.serialnum = SendCommandWithSingleLineResponse("sn 1", 50);
+        info.hwrev = SendCommandWithSingleLineResponse("hv", 50);
+        info.serialnum = SendCommandWithSingleLineResponse("sn 1", 50);
 
         if (supportsHiddenM5)
         {
@@ -440,14 +439,14 @@ partial class SerialComms : IDisposable
             //this throws us in the bootloader
             SendCommand("\rbl", 0);
             // No library is assumed until a reply shows one.
-            s.nolibrary = true;
+            info.nolibrary = true;
 
             string[] strings_to_look_for = new string[] { "r!", "No library found", "In bootloader", "Canon EF-232", "ERR17" };
             // A matching line within 5 s clears nolibrary. On timeout, the lines collected so far
             // decide.
             if (WaitForResponses(strings_to_look_for, 5000) == true)
             {
-                s.nolibrary = false;
+                info.nolibrary = false;
             }
             else
             {
@@ -455,7 +454,7 @@ partial class SerialComms : IDisposable
                       InResponses("In bootloader") ||
                       InResponses("ERR17"))) //patch for firmware 1.18 which can't run libs
                 {
-                    s.nolibrary = true;
+                    info.nolibrary = true;
                 }
                 else
                 {
@@ -465,20 +464,20 @@ partial class SerialComms : IDisposable
                     SendCommandWithSingleLineResponse("\rvs", 0);
                     WaitForResponse("s:", 2000);
                     if (InResponses("s:BEv"))
-                        s.nolibrary = true;
+                        info.nolibrary = true;
                     if ((InResponses("s:C2v") ||
                         InResponses("s:CBv") ||  //also if you muck with the lens
                         InResponses("s:B1v")))  //Check that the identifier it gave is not gone here in 1.19 join with 2.1x
                     {
-                        s.nolibrary = false;
+                        info.nolibrary = false;
                     }
                 }
             }
-            if (s.nolibrary == false)
+            if (info.nolibrary == false)
             {
 
                 // The revision is read again now that a library is known to be present.
-                GetLibraryNumericalVersion(s);
+                GetLibraryNumericalVersion(info);
             }
         }
     }
@@ -519,7 +518,7 @@ partial class SerialComms : IDisposable
         timer.Start();
         if (!m_receiveDone)
         {
-            while (((long)timeout) > timer.ElapsedMilliseconds)
+            while (timeout > timer.ElapsedMilliseconds)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);//a good number arbitary.
@@ -575,7 +574,7 @@ partial class SerialComms : IDisposable
         timer.Start();
         if (!m_receiveDone)
         {
-            while (((long)timeout) > timer.ElapsedMilliseconds)
+            while (timeout > timer.ElapsedMilliseconds)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);//a good number arbitary.
@@ -606,7 +605,7 @@ partial class SerialComms : IDisposable
         return foundit;
     }
 
-    public int DoLibraryUpdate(byte[] data, Control progressbar, [MarshalAs(UnmanagedType.U1)] bool new_platform)
+    public int DoLibraryUpdate(byte[] data, Control progressbar, bool new_platform)
     {
         if (data == null)
         {
@@ -626,13 +625,12 @@ partial class SerialComms : IDisposable
         return (DoXmodemImageUpload(data, progressbar, 0, new_platform));
     }
 
-    public int DoLibraryUpdate(string path, Control progressbar, [MarshalAs(UnmanagedType.U1)] bool new_platform)
+    public int DoLibraryUpdate(string path, Control progressbar, bool new_platform)
     {
         StreamReader s = null;
         BinaryReader b = null;
         long fsize;
         byte[] full_stream;
-        int error;
         try
         {
             s = new StreamReader(path);
@@ -641,8 +639,7 @@ partial class SerialComms : IDisposable
         }
         catch (Exception ex)
         {
-            error = -3;
-            return (error);
+            return (-3);
         }
 
         if (!new_platform)
@@ -662,19 +659,19 @@ partial class SerialComms : IDisposable
         return (DoXmodemImageUpload(full_stream, progressbar, 0, new_platform));
     }
 
-    public int DoXmodemImageUpload(byte[] data, Control progressbar, uint image_designation, [MarshalAs(UnmanagedType.U1)] bool new_platform)
+    public int DoXmodemImageUpload(byte[] data, Control progressbar, uint image_designation, bool new_platform)
     {
         // Holds SOH, the block number, its complement, 128 data bytes and the checksum: 132 bytes.
-        byte[] buff = new byte[FIRMWARE_LIBRARY_UPDATE_DATA_SIZE3 + 4];
+        byte[] buff = new byte[FIRMWARE_LIBRARY_UPDATE_DATA_SIZE + 4];
         int buffindex;
-        uint blocks;
+        uint byteCount;
         byte response;
         // Signed byte. In an unchecked context it wraps from 127 to -128, and the byte casts below
         // still give block 128 with complement 127, so numbering stays correct modulo 256.
         sbyte blocknum = 1;
         uint blocklen;
         uint blockindex = 0;
-        uint totalnumber = 0;
+        uint blockCount = 0;
         uint bytessent = 0;
         uint dataindex = 0;
 
@@ -691,27 +688,27 @@ partial class SerialComms : IDisposable
             }
         }
 
-        blocks = (uint)data.Length;
+        byteCount = (uint)data.Length;
 
         m_xmodemHistory = new StringBuilder();
-        string xmserr;
+        string startReply;
         if (!new_platform)
         {
-            string resp = SendCommandWithSingleLineResponse("sn 1");
+            string serialNumber = SendCommandWithSingleLineResponse("sn 1");
             // Set before the start command goes out, so it is already in effect when the device
             // answers.
             m_triggerXModemReceiveMode = true;
             // Older platforms start with "xm" followed by the serial-number reply. New platforms
             // start with "fupdate <image> <byte count>". Either must be answered with a line
             // starting "OK".
-            xmserr = SendCommandWithSingleLineResponse("xm" + resp); //Calibration
+            startReply = SendCommandWithSingleLineResponse("xm" + serialNumber); //Calibration
         }
         else
         {
             m_triggerXModemReceiveMode = true;
-            xmserr = SendCommandWithSingleLineResponse("fupdate " + image_designation + " " + blocks); //Update
+            startReply = SendCommandWithSingleLineResponse("fupdate " + image_designation + " " + byteCount); //Update
         }
-        if (!xmserr.StartsWith("OK"))
+        if (!startReply.StartsWith("OK"))
         {
             m_triggerXModemReceiveMode = false;
             m_inXModemReceiveMode = false;
@@ -739,12 +736,12 @@ partial class SerialComms : IDisposable
                 m_xmodemHistory = null;
                 return (-30);
             }
-        } while (m_xmodemResponse != 0x15);
+        } while (m_xmodemResponse != XMODEM_BYTE_NAK);
 
         int resendcount = 0;
         bool resend = false;
         uint part_block;
-        if ((blocks & 0x7f) == 0)
+        if ((byteCount & 0x7f) == 0)
         {
             part_block = 0;
         }
@@ -755,22 +752,22 @@ partial class SerialComms : IDisposable
         blockindex = 0;
         // The block count rounds up to whole 128-byte blocks. For example, 300 bytes gives 2 + 1 =
         // 3 blocks, and the last 84 bytes of block 3 are 0xFF padding.
-        totalnumber = (uint)((blocks >> 7) + part_block);
+        blockCount = (byteCount >> 7) + part_block;
 
-        for (blockindex = 0; blockindex < totalnumber; )
+        for (blockindex = 0; blockindex < blockCount; )
         {
             if (resend == false)
             {
-                buff[131] = 0;
+                buff[FIRMWARE_LIBRARY_UPDATE_DATA_SIZE + FIRMWARE_LIBRARY_UPDATE_HEADER_SIZE] = 0;
 
                 buff[0] = XMODEM_BYTE_SOH; // start of header
                 buff[1] = (byte)blocknum;
                 buff[2] = (byte)(255 - blocknum);
                 
-                buffindex = 3;
-                for (blocklen = FIRMWARE_LIBRARY_UPDATE_DATA_SIZE3; blocklen > 0; blocklen--)
+                buffindex = (int)FIRMWARE_LIBRARY_UPDATE_HEADER_SIZE;
+                for (blocklen = FIRMWARE_LIBRARY_UPDATE_DATA_SIZE; blocklen > 0; blocklen--)
                 {
-                    if (bytessent < blocks)
+                    if (bytessent < byteCount)
                     {
                         buff[buffindex] = data[dataindex++];
                     }
@@ -781,20 +778,20 @@ partial class SerialComms : IDisposable
                     // The checksum is the byte sum of the 128 data bytes, held in buff[131] and
                     // wrapping modulo 256. It is zeroed only when a new block is built, so a
                     // resend carries the same checksum.
-                    buff[FIRMWARE_LIBRARY_UPDATE_DATA_SIZE3 + FIRMWARE_LIBRARY_UPDATE_HEADER_SIZE] += buff[buffindex];
+                    buff[FIRMWARE_LIBRARY_UPDATE_DATA_SIZE + FIRMWARE_LIBRARY_UPDATE_HEADER_SIZE] += buff[buffindex];
                     bytessent++;
                     buffindex++;
                 }
             }
 
-            if (bytessent < blocks)
+            if (bytessent < byteCount)
             {
                 // Percentage of bytes sent; for example, 256 of 300 bytes shows 85.
                 pb.Value = Convert.ToInt32((bytessent * 100) / (uint)(data.Length));
             }
             else
             {
-                pb.Value = Convert.ToInt32(100);
+                pb.Value = 100;
             }
 
             System.Windows.Forms.Application.DoEvents();
@@ -904,42 +901,41 @@ partial class SerialComms : IDisposable
                     string[] words = term.Split(new string[] { ":" }, StringSplitOptions.None);
                     if (words.Length > 1)
                     {
-                        string err199;
-                        err199 = words[1];
-                        if (err199.Equals("Timeout"))
+                        string errorName = words[1];
+                        if (errorName.Equals("Timeout"))
                         {
                             return -30;
                         }
 
-                        if (err199.Equals("Image overlaps"))
+                        if (errorName.Equals("Image overlaps"))
                         {
                             return -37;
                         }
-                        if (err199.Equals("Bad image"))
+                        if (errorName.Equals("Bad image"))
                         {
                             return -38;
                         }
-                        if (err199.Equals("Erase"))
+                        if (errorName.Equals("Erase"))
                         {
                             return -39;
                         }
-                        if (err199.Equals("Program"))
+                        if (errorName.Equals("Program"))
                         {
                             return -40;
                         }
-                        if (err199.Equals("Verify"))
+                        if (errorName.Equals("Verify"))
                         {
                             return -41;
                         }
-                        if (err199.Equals("Missing data"))
+                        if (errorName.Equals("Missing data"))
                         {
                             return -42;
                         }
-                        if (err199.Equals("Bad auth"))
+                        if (errorName.Equals("Bad auth"))
                         {
                             return -43;
                         }
-                        if (err199.Equals("Memory"))
+                        if (errorName.Equals("Memory"))
                         {
                             return -44;
                         }
@@ -1133,7 +1129,6 @@ partial class SerialComms : IDisposable
         }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool ScanAllDevices()
     {
         Module1.DebugPrintWithLogging("(Scanning all devices...)", 2, m_logFile, m_programmaticEnableOfDebugLog);
@@ -1158,7 +1153,6 @@ partial class SerialComms : IDisposable
         }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool InResponses(string s)
     {
         if (m_returnedLines.Count > 0)
@@ -1174,12 +1168,12 @@ partial class SerialComms : IDisposable
         return false;
     }
 
-    protected void raise_OnSerialEvent(int value0, string value1)
+    protected void RaiseSerialEvent(int eventtype, string message)
     {
         SerialPortEventHandler handler = OnSerialEvent;
         if (handler != null)
         {
-            handler(value0, value1);
+            handler(eventtype, message);
         }
     }
 
@@ -1188,13 +1182,13 @@ partial class SerialComms : IDisposable
         return (this.m_serialPort.BaudRate);
     }
 
-    public int WriteConfigurations(CaldeBex.ConfigureFormSettings s)
+    public int WriteConfigurations(CaldeBex.ConfigureFormSettings settings)
     {
         int ret = 0;
         string response;
-        string resp2;
-        string prev = "";
-        int currbaud = (int)m_serialPort.BaudRate;
+        string baudInHundreds;
+        string legacyArg = "";
+        int currbaud = m_serialPort.BaudRate;
         if (this.EnterBootloader() == false)
         {
             return (-1);
@@ -1205,31 +1199,31 @@ partial class SerialComms : IDisposable
         // skipped.
         if (response.Contains("4"))
         {
-            ret = ((s.baud_rate != m_serialPort.BaudRate) ? (-2) : (0)); //USB check - can't set baud of virtual COM port
+            ret = ((settings.baud_rate != m_serialPort.BaudRate) ? (-2) : (0)); //USB check - can't set baud of virtual COM port
         }
 
         // A reply containing "0" never changes baud. Asking for another rate gives -4, which is
         // shown as the Bluetooth message.
         if (response.Contains("0"))
         {
-            if (s.baud_rate != m_serialPort.BaudRate)
+            if (settings.baud_rate != m_serialPort.BaudRate)
             {
                 ret = -4;
             }
         }
         else if (ret == 0)
         {
-            if (s.baud_rate != m_serialPort.BaudRate)
+            if (settings.baud_rate != m_serialPort.BaudRate)
             {
                 bool baudchanged = false;
                 // br takes the rate in hundreds, so 115200 is sent as "br1152".
-                resp2 = (s.baud_rate / 100).ToString();
-                SendCommand("\rbr" + resp2, 0);
+                baudInHundreds = (settings.baud_rate / 100).ToString();
+                SendCommand("\rbr" + baudInHundreds, 0);
                 if (!InResponses("ERR6"))
                 {
                     // The host port follows only when the device did not reject the rate with
                     // ERR6. "vs" at the new rate then confirms that both ends agree.
-                    m_serialPort.BaudRate = s.baud_rate;
+                    m_serialPort.BaudRate = settings.baud_rate;
                     SendCommand("\r\r\r\rvs", 0);
                     WaitForResponse("s:BEv", 1000);
                     baudchanged = InResponses("s:BEv");
@@ -1243,19 +1237,19 @@ partial class SerialComms : IDisposable
                 if (!baudchanged)
                 {
                     m_serialPort.BaudRate = currbaud;
-                    resp2 = (m_serialPort.BaudRate / 100).ToString();
-                    SendCommand("\rbr" + resp2, 0);
+                    baudInHundreds = (m_serialPort.BaudRate / 100).ToString();
+                    SendCommand("\rbr" + baudInHundreds, 0);
                     ret = (InResponses("ERR6") ? (-3) : ret);
                 }
             }
         }
 
         // rm takes the verbose flag first and then the inverse of legacy mode, so verbose with
-        // legacy gives "rm 1,0". prev and response are reused here for those two arguments.
-        prev = s.legacy_mode ? ("0") : ("1");
-        response = s.verbose_mode ? ("1") : ("0");
+        // legacy gives "rm 1,0". response is reused here for the first argument.
+        legacyArg = settings.legacy_mode ? ("0") : ("1");
+        response = settings.verbose_mode ? ("1") : ("0");
 
-        SendCommand("rm " + response + "," + prev, 0);
+        SendCommand("rm " + response + "," + legacyArg, 0);
         WaitForResponse("OK", 1000);
 
         //Write settings to NVM
@@ -1269,7 +1263,7 @@ partial class SerialComms : IDisposable
         return (ret);
     }
 
-    public string DoCommandLineConfigurations(string[] args, Control progressbar, Label lbl, [MarshalAs(UnmanagedType.U1)] bool new_platform)
+    public string DoCommandLineConfigurations(string[] args, Control progressbar, Label lbl, bool new_platform)
     {
         CaldeBex.ConfigureFormSettings s = new CaldeBex.ConfigureFormSettings();
         string response = null;
@@ -1476,7 +1470,7 @@ partial class SerialComms : IDisposable
         // receiver is idle or the timeout plus extension runs out.
         if (m_inReceiveHandler)//don't kill cycles waiting for the receiver to go away if its already NOT busy.
         {
-            while (((long)timeout) > timer.ElapsedMilliseconds)
+            while (timeout > timer.ElapsedMilliseconds)
             {
                 Application.DoEvents();
                 Thread.Sleep(50);
@@ -1491,8 +1485,8 @@ partial class SerialComms : IDisposable
     //'This is needed for parsing the command line arguments (since they cane be
     //'parsed before the globals have been initiated) AND we need to be able to
     //'launch into a mode with logging off for MFG
-    public void SetLoggingParameters([MarshalAs(UnmanagedType.U1)] bool enable_logging, StreamWriter logfile,
-        [MarshalAs(UnmanagedType.U1)] bool enable_MFG_logging, StreamWriter logfileMFG)
+    public void SetLoggingParameters(bool enable_logging, StreamWriter logfile,
+        bool enable_MFG_logging, StreamWriter logfileMFG)
     {
         m_programmaticEnableOfDebugLog = enable_logging;
         m_enableMFGLogging = enable_MFG_logging;
@@ -1621,7 +1615,7 @@ partial class SerialComms : IDisposable
         //better strategy would be to rework it so that the responses were filled as they came in, instead
         //of having to block on every request, then do all of the recursive checking.
         s_controllerInfo si = new s_controllerInfo();
-        string nolibstring = null;
+        string libraryName = null;
         byte i;
 
         Module1.DebugPrintWithLogging("(Scanning from port " + port_num + " at depth " + depth + ")", 2, m_logFile, m_programmaticEnableOfDebugLog);
@@ -1648,7 +1642,7 @@ partial class SerialComms : IDisposable
         // The library name is read only when GetBasicInfo found a library.
         if (!si.nolibrary)
         {
-            nolibstring = SendCommandWithSingleLineResponse("\r\rlv 1", 2000);
+            libraryName = SendCommandWithSingleLineResponse("\r\rlv 1", 2000);
         }
 
 
@@ -1656,7 +1650,7 @@ partial class SerialComms : IDisposable
         Module1.DebugPrintWithLogging(depth + ":sw:" + si.swrev, 2, m_logFile, m_programmaticEnableOfDebugLog);
         Module1.DebugPrintWithLogging(depth + ":sn:" + si.serialnum, 2, m_logFile, m_programmaticEnableOfDebugLog);
         Module1.DebugPrintWithLogging(depth + ":lb:" + si.nolibrary, 2, m_logFile, m_programmaticEnableOfDebugLog);
-        Module1.DebugPrintWithLogging(depth + ":ln:" + nolibstring, 2, m_logFile, m_programmaticEnableOfDebugLog);
+        Module1.DebugPrintWithLogging(depth + ":ln:" + libraryName, 2, m_logFile, m_programmaticEnableOfDebugLog);
 
         depth++;
 
@@ -1677,7 +1671,7 @@ partial class SerialComms : IDisposable
                     if (Convert.ToInt32(response) != i)
                     {
                         // rt routes to port i at the parent depth. An ERR reply skips that port.
-                        if (!SendCommandWithSingleLineResponse("rt" + (int)i + "," + (depth - 1), 50).StartsWith("ERR"))
+                        if (!SendCommandWithSingleLineResponse("rt" + i + "," + (depth - 1), 50).StartsWith("ERR"))
                         {
                             Module1.DebugPrintWithLogging("(About to scan port " + i + " at depth " + depth + ")", 2, m_logFile, m_programmaticEnableOfDebugLog);
                             ScanDeviceChain(i, depth);
@@ -1707,7 +1701,6 @@ partial class SerialComms : IDisposable
     }
 
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool EnterBootloader()
     {
         string response;
@@ -1737,7 +1730,7 @@ partial class SerialComms : IDisposable
         return (s.TrimEnd(new char[] { '\r', '\n' }));
     }
 
-    private void GetLibraryNumericalVersion(s_controllerInfo x)
+    private void GetLibraryNumericalVersion(s_controllerInfo info)
     {
         // These replies are waited out in turn so that none of them is taken for the "vs" reply
         // below.
@@ -1747,19 +1740,19 @@ partial class SerialComms : IDisposable
         WaitForResponse("OK", 50);
         WaitForResponse("DONE", 50); //Patch to 6.1a-This string is more of a barrier, whatever else it gets it will at least terminate blocking at 50 ms.
 
-        string temp = SendCommandWithSingleLineResponse("\rvs", 200);
+        string response = SendCommandWithSingleLineResponse("\rvs", 200);
 
         // Only the "s:C2", "s:CB" and "s:B1" identifiers carry a library revision. Anything else,
         // including an empty reply, gives -1.
-        if (!(temp.StartsWith("s:C2")) && (!temp.StartsWith("s:CB")) && (!temp.StartsWith("s:B1"))
+        if (!(response.StartsWith("s:C2")) && (!response.StartsWith("s:CB")) && (!response.StartsWith("s:B1"))
             ) //catch the need to recompile the lens such that the identifier hasnt been tempered with.
         {
-            x.libraryrevision = (int)-1;
+            info.libraryrevision = -1;
         }
         else
         {
             // The text after the first five characters must be an integer, so "s:C2v18" gives 18.
-            x.libraryrevision = (int)Convert.ToInt32(temp.Substring(5));
+            info.libraryrevision = Convert.ToInt32(response.Substring(5));
         }
     }
 
@@ -1799,7 +1792,7 @@ partial class SerialComms : IDisposable
         ShutDown();
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -1810,7 +1803,7 @@ partial class SerialComms : IDisposable
             }
             finally
             {
-                ((IDisposable)m_serialPort).Dispose();
+                m_serialPort.Dispose();
             }
         }
     }

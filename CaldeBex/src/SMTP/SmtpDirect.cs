@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Text;
-using System.Runtime.InteropServices;
 
 namespace SMTP {
 	public class SmtpDirect {
@@ -27,7 +26,6 @@ namespace SMTP {
 			s.Send(Data, 0, Data.Length, SocketFlags.None);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
         private bool Check_Response(Socket s, int response_expected) {
 			// 50 polls of 100 ms give about five seconds for a reply to arrive before returning
 			// false.
