@@ -8,11 +8,12 @@ class DRAMEREXDistanceLabel // These are the labels on the image
     public Label m_labelString;
     public Label m_tickMark;
     /// <summary>
-    /// Two distance indices identify the height source.
+    /// The stop's distance in centimetres and in inches (65535 is infinity), and its focus
+    /// position.
     /// </summary>
-    public int m_distance1;// which distance to get height from
-    public int m_distance2;//  which distance to get height from
-    public int m_focusPosition; // (0,1)top/bottom (2,3) left/right
+    public int m_distanceCm;
+    public int m_distanceInches;
+    public int m_focusPosition;
 
     public DRAMEREXDistanceLabel()
     {

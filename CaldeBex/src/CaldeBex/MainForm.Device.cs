@@ -586,22 +586,22 @@ namespace CaldeBex
         /// From a lens status "@:70mm,f40,f220": the focal length, and the aperture range at it
         /// (open and closed, in tenths), whose change rebuilds the aperture scale.
         /// </summary>
-        private void DoUpdateZoomAndApertures(string filter, string lens)
+        private void DoUpdateZoomAndApertures(string apertureRange, string focalLength)
         {
-            if (lens != m_oldZoomReading)
+            if (focalLength != m_oldZoomReading)
             {
-                m_oldZoomReading = lens;
-                txtCurrentZoom.Text = lens;
+                m_oldZoomReading = focalLength;
+                txtCurrentZoom.Text = focalLength;
                 if (m_largeStatusView != null)
                 {
-                    ((LargeStatusView)m_largeStatusView).lblFocalLength.Text = lens;
+                    ((LargeStatusView)m_largeStatusView).lblFocalLength.Text = focalLength;
                 }
             }
-            if (filter == m_oldApertureReading)
+            if (apertureRange == m_oldApertureReading)
             {
                 return;
             }
-            string[] apertures = filter.Split(',');
+            string[] apertures = apertureRange.Split(',');
             try
             {
                 int open = GetIndexFromIris(Convert.ToDouble(apertures[0].Replace("f", "")) / 10);
@@ -611,7 +611,7 @@ namespace CaldeBex
                     close = 127;
                 }
                 RemoveApertureLabels();
-                m_oldApertureReading = filter;
+                m_oldApertureReading = apertureRange;
 
                 // one slider stop every two iris indices (a quarter stop); 0 is the uninitialized
                 // iris, and stop i carries label i - 1
@@ -747,7 +747,7 @@ namespace CaldeBex
         // A learned stop's distance: centimetres for metric, inches otherwise; 65535 is infinity.
         private static int StopDistance(DRAMEREXDistanceLabel stop, bool metric)
         {
-            return metric ? stop.m_distance1 : stop.m_distance2;
+            return metric ? stop.m_distanceCm : stop.m_distanceInches;
         }
 
         private static string DistanceText(double distance, bool metric)
@@ -881,7 +881,7 @@ namespace CaldeBex
             string stops = "";
             for (int i = 0; i < count; i++)
             {
-                stops += labels[i].m_distance1 + "," + labels[i].m_distance2 + "," + labels[i].m_focusPosition + ";";
+                stops += labels[i].m_distanceCm + "," + labels[i].m_distanceInches + "," + labels[i].m_focusPosition + ";";
             }
             Dictionary<string, string> values = new Dictionary<string, string>();
             values[LensKey(lens_name, "Stops")] = stops;
@@ -923,8 +923,8 @@ namespace CaldeBex
                     {
                         labels[count] = new DRAMEREXDistanceLabel();
                     }
-                    labels[count].m_distance1 = Convert.ToInt32(fields[0]);
-                    labels[count].m_distance2 = Convert.ToInt32(fields[1]);
+                    labels[count].m_distanceCm = Convert.ToInt32(fields[0]);
+                    labels[count].m_distanceInches = Convert.ToInt32(fields[1]);
                     labels[count].m_focusPosition = Convert.ToInt32(fields[2]);
                     count++;
                 }

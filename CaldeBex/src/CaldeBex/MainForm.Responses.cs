@@ -42,7 +42,7 @@ namespace CaldeBex
                     {
                         m_apertureLabels[i].Font = new Font(
                             "Microsoft Sans Serif",
-                            (float)6,
+                            6F,
                             FontStyle.Regular,
                             GraphicsUnit.Point,
                             ((byte)(0)));
@@ -61,7 +61,7 @@ namespace CaldeBex
                     // return the last one to normal
                     m_apertureLabels[m_lastHighlightedLabel - 1].Font = new Font(
                             "Microsoft Sans Serif",
-                            (float)6,
+                            6F,
                             FontStyle.Regular,
                             GraphicsUnit.Point,
                             ((byte)(0)));
@@ -80,7 +80,7 @@ namespace CaldeBex
                 {
                     m_apertureLabels[labelnum - 1].Font = new Font(
                         "Microsoft Sans Serif",
-                        (float)8,
+                        8F,
                         FontStyle.Bold,
                         GraphicsUnit.Point,
                         ((byte)(0)));
@@ -100,13 +100,13 @@ namespace CaldeBex
                         {
                             // move it down
                             Point newPoint;
-                            newPoint = new Point((int)((double)714 * m_graphicsScale),
+                            newPoint = new Point((int)(714 * m_graphicsScale),
                                 trkAperture.GetTickPixelPosition(CustomControl.CustomTrackBar.CustomTrackBarTickPosition.Both) +
                                 trkAperture.Location.Y + trkAperture.TickHeight + 12);
                             lblMinAperture.Location = newPoint;
                             lblMinAperture.Font = new Font(
                                 "Microsoft Sans Serif",
-                                (float)6,
+                                6F,
                                 FontStyle.Regular,
                                 GraphicsUnit.Point,
                                 ((byte)(0)));
@@ -267,16 +267,7 @@ namespace CaldeBex
                 }
                 else if (keyIdentifierString == "Ctrl+Shift+D")
                 {
-                    Byte flip_value;
-                    if (m_programmaticEnableOfDebugLog)
-                    {
-                        flip_value = 0;
-                    }
-                    else
-                    {
-                        flip_value = 1;
-                    }
-                    SetDebugging(m_savedCommandLineArgs, flip_value != 0);
+                    SetDebugging(m_savedCommandLineArgs, !m_programmaticEnableOfDebugLog);
                 } 
                 else
                 {
@@ -420,21 +411,21 @@ namespace CaldeBex
 
             if (s.Contains("mm"))
             {
-                string lensPart;
+                string focalLength;
                 // A lens status reply may start with "@:"; the text left of the first comma is the
-                // lens part, and the text right of it goes to the filter parse.
+                // lens part, and the text right of it goes to the aperture parse.
                 if (s.StartsWith("@:"))
                 {
                     // strip off first two chars
-                    lensPart = GetStringToLeftOfComma(s.Substring(2));
+                    focalLength = GetStringToLeftOfComma(s.Substring(2));
                 }
                 else
                 {
-                    lensPart = GetStringToLeftOfComma(s);
+                    focalLength = GetStringToLeftOfComma(s);
                 }
 
-                String filterString = GetStringToRightOfComma(s);
-                DoUpdateZoomAndApertures(filterString, lensPart);
+                String apertureRange = GetStringToRightOfComma(s);
+                DoUpdateZoomAndApertures(apertureRange, focalLength);
             }
         }
 
@@ -509,7 +500,7 @@ namespace CaldeBex
         {
             char[] delimiter;
             string[] distanceCoords = null;
-            string[] failover_count_strings = null;
+            string[] uartTestFields = null;
 
             if (s.Contains("Lens Disconnected"))
             {
@@ -532,12 +523,11 @@ namespace CaldeBex
                 try
                 {
                     delimiter = new char[] { ':' };
-                    failover_count_strings = s.Split(delimiter);
-                    m_total_tests = Convert.ToInt32(failover_count_strings[1], 10);
-                    m_uart01fails = Convert.ToInt32(failover_count_strings[2], 10);
-                    Int32 local_uart23fails = Convert.ToInt32(failover_count_strings[3], 10);
-                    m_uart23fails = local_uart23fails;
-                    UpdateControllerTest(m_uartTestTotalizer + m_total_tests, m_uart01fails, local_uart23fails);
+                    uartTestFields = s.Split(delimiter);
+                    m_total_tests = Convert.ToInt32(uartTestFields[1], 10);
+                    m_uart01fails = Convert.ToInt32(uartTestFields[2], 10);
+                    m_uart23fails = Convert.ToInt32(uartTestFields[3], 10);
+                    UpdateControllerTest(m_uartTestTotalizer + m_total_tests, m_uart01fails, m_uart23fails);
                 }
                 catch (Exception)
                 {
@@ -587,15 +577,15 @@ namespace CaldeBex
                     }
                     else
                     {
-                        int distance_coord1_val = 0;
-                        int distance_coord2_val = 0;
+                        int distance_cm = 0;
+                        int distance_inches = 0;
                         // The distance values stay 0 for "DONE", so only the DONE branch of the
                         // end test below can match for it.
                         if (distanceCoords[1] != "DONE")
                         {
-                            distance_coord1_val = Convert.ToInt32(distanceCoords[1], 16);
-                            distance_coord2_val = Convert.ToInt32(distanceCoords[2], 16);
-                            int focus_coord_val = Convert.ToInt32(distanceCoords[3], 16);
+                            distance_cm = Convert.ToInt32(distanceCoords[1], 16);
+                            distance_inches = Convert.ToInt32(distanceCoords[2], 16);
+                            int focus_position = Convert.ToInt32(distanceCoords[3], 16);
 
                             // m_numberOfDistanceLabels is used as the index with no bound check;
                             // if the array is full this throws, and the catch below drops the
@@ -605,15 +595,15 @@ namespace CaldeBex
                                 m_distanceLabels[m_numberOfDistanceLabels] = new DRAMEREXDistanceLabel();
                             }
 
-                            m_distanceLabels[m_numberOfDistanceLabels].m_distance1 = distance_coord1_val;
-                            m_distanceLabels[m_numberOfDistanceLabels].m_distance2 = distance_coord2_val;
-                            m_distanceLabels[m_numberOfDistanceLabels].m_focusPosition = focus_coord_val;
+                            m_distanceLabels[m_numberOfDistanceLabels].m_distanceCm = distance_cm;
+                            m_distanceLabels[m_numberOfDistanceLabels].m_distanceInches = distance_inches;
+                            m_distanceLabels[m_numberOfDistanceLabels].m_focusPosition = focus_position;
 
                             m_numberOfDistanceLabels += 1;
                         }
 
                         // found end
-                        if (((distance_coord1_val == 65535) && (distance_coord2_val == 65535)) ||
+                        if (((distance_cm == 65535) && (distance_inches == 65535)) ||
                             ((distanceCoords[1] == "DONE") && m_gatheringDistanceStops))
                         {
                             // need to wait til end of queue here
@@ -627,7 +617,7 @@ namespace CaldeBex
                             UpdateLensFocusPresetGUI();
                             UpdateDistanceReadout(m_lastFocusValue, m_metricUnits);
                             
-                            // save the mapping out into the registry
+                            // save the mapping in the settings
                             WriteLensParmsToUserDefaults(this.m_currentLensName, m_distanceLabels, m_numberOfDistanceLabels);
                         }
                     }
@@ -644,15 +634,15 @@ namespace CaldeBex
                 Module1.DebugPrintWithLogging("(Got focus update " + s + ")", 3, m_logFile, m_programmaticEnableOfDebugLog);
                 try
                 {
-                    // The text after "%:" is read as hex, for example "%:1A2" gives 418. A value
-                    // outside the trackbar range throws on assignment and is dropped, along with
-                    // the readout update.
-                    UInt32 parsedValue = (UInt32)Convert.ToInt32(s.Substring(2), 16);
+                    // The text after "%:" is read as hex, for example "%:1A2" gives 418. The
+                    // trackbar clamps a value outside its range; the readout gets the value as
+                    // sent.
+                    int parsedValue = Convert.ToInt32(s.Substring(2), 16);
                     // Setting the value from the controller must not echo a focus command back to
                     // it. The flag blocks that, and DoEvents below lets the queued change event
                     // run while the flag is still set.
                     m_disableFocusUpdate = true;
-                    trkFocus.Value = (int)parsedValue;
+                    trkFocus.Value = parsedValue;
 
                     // Application.DoEvents is needed so the trackbar event won't fire 
                     // even though we blocked it with m_disableFocusUpdate = true
@@ -660,8 +650,8 @@ namespace CaldeBex
                     Application.DoEvents();
                     m_disableFocusUpdate = false;
 
-                    UpdateDistanceReadout((int)parsedValue, m_metricUnits);
-                    m_lastFocusValue = (int)parsedValue;
+                    UpdateDistanceReadout(parsedValue, m_metricUnits);
+                    m_lastFocusValue = parsedValue;
                 }
                 catch (Exception)
                 {
@@ -718,11 +708,11 @@ namespace CaldeBex
                         }
                         else
                         {
-                            int sTemp = Convert.ToInt32(s.Substring(2), 16);
+                            int reportedValue = Convert.ToInt32(s.Substring(2), 16);
                             m_disableApertureUpdate = true;
                             // The reported hex value is twice the stop index, so "&:0A" (10) gives
                             // stop 5.
-                            UInt32 aperture = (UInt32)sTemp >> 1;
+                            UInt32 aperture = (UInt32)reportedValue >> 1;
                             trkAperture.Value = (int)aperture;
                             m_disableApertureUpdate = false;
                             m_lastAperture = (int)aperture;
@@ -756,15 +746,15 @@ namespace CaldeBex
         {
             try
             {
-                string numString = s.Substring(2);
+                string flagsHex = s.Substring(2);
                 // Flag bits: 1 means RA0 is an input, 2 means RA1 is an input, 4 means RA0 is
                 // high, 8 means RA1 is high, and 0x20 means manual focus. For example 0x25 gives
                 // RA0 as an input reading High, RA1 as an output set Low, and manual focus.
-                int numVal = Convert.ToInt32(numString, 16);
+                int flags = Convert.ToInt32(flagsHex, 16);
 
                 int ra0high;
                 int ra1high;
-                ra0high = (numVal & 4);
+                ra0high = (flags & 4);
 
                 if (ra0high != 0)
                 {
@@ -774,7 +764,7 @@ namespace CaldeBex
                 {
                     lblRA0State.Text = "Low";
                 }
-                ra1high = (numVal & 8);
+                ra1high = (flags & 8);
 
                 if (ra1high != 0)
                 {
@@ -789,7 +779,7 @@ namespace CaldeBex
                 // change handlers from sending the same state back as a GPIO update.
                 m_disableGPIOUpdates = true;
 
-                if ((numVal & 1) != 0)
+                if ((flags & 1) != 0)
                 {
                     rdbRA0Input.Checked = true;
                 }
@@ -801,7 +791,7 @@ namespace CaldeBex
                 {
                     rdbRA0Low.Checked = true;
                 }
-                if ((numVal & 2) != 0)
+                if ((flags & 2) != 0)
                 {
                     rdbRA1Input.Checked = true;
                 }
@@ -818,7 +808,7 @@ namespace CaldeBex
                 // Manual focus on a lens without an error is shown, and it marks the stops as
                 // needing to be learned again. Clearing the bit hides the label but never clears
                 // that need.
-                if (((numVal & 0x20) != 0) && !m_lensError)
+                if (((flags & 0x20) != 0) && !m_lensError)
                 {
                     lblManualFocus.Visible = true;
                     m_needToLearnStops = true;
@@ -851,7 +841,7 @@ namespace CaldeBex
             }
         }
 
-        private void CreateBackgroundTimerForBaud(int baud)
+        private void SetPollRateForBaud(int baud)
         {
             int rate_adjust;
 
@@ -886,14 +876,14 @@ namespace CaldeBex
 
             }
 
-            CreateLensPollTimer(rate_adjust);
+            SetLensPollInterval(rate_adjust);
         }
 
         // adjust for low speed to make things efficient
-        private void CreateLensPollTimer(int rate_adjust)
+        private void SetLensPollInterval(int rate_adjust)
         {
             // The poll interval is rate_adjust times 100 ms.
-            m_commTimer.Interval = (double)(rate_adjust * 100);
+            m_commTimer.Interval = rate_adjust * 100;
         }
 
         // used when ending communications
@@ -906,8 +896,7 @@ namespace CaldeBex
             {
                 try
                 {
-                    DeviceDisconnectedDelegate local = DoDeviceDisconnected;
-                    this.Invoke(local);
+                    this.Invoke(new DeviceDisconnectedDelegate(DoDeviceDisconnected));
                 }
                 catch (Exception)
                 {
@@ -976,8 +965,7 @@ namespace CaldeBex
             {
                 try
                 {
-                    GenericVoidDelegate local = StartDistanceStopGUI;
-                    this.Invoke(local);
+                    this.Invoke(new GenericVoidDelegate(StartDistanceStopGUI));
                 }
                 catch (Exception)
                 {
@@ -1002,8 +990,7 @@ namespace CaldeBex
             {
                 try
                 {
-                    GenericVoidDelegate local = StopDistanceStopGUI;
-                    this.Invoke(local);
+                    this.Invoke(new GenericVoidDelegate(StopDistanceStopGUI));
                 }
                 catch (Exception)
                 {

@@ -188,8 +188,7 @@ namespace CaldeBex
 
             if (show_results)
             {
-                double final_result = result;
-                MessageBox.Show("The result is " + final_result.ToString("F2"), "Polynomial Result");
+                MessageBox.Show("The result is " + result.ToString("F2"), "Polynomial Result");
             }
         }
 
@@ -201,18 +200,17 @@ namespace CaldeBex
         /// </summary>
         private void DoMyInitializations(string[] args)
         {
-            string log_file;
+            string input_file;
             string log_file_name = "";
-            StreamReader line_file = null;
-            Exception my_exception = null;
+            StreamReader distance_file = null;
             string exe_path = null;
             string dir_name;
             string buffer = null;
             string item=null;
             MFGStatus status_display=null;
-            char[] comma_delim=null;
+            char[] space_delim=null;
             string[] line_parms=null;
-            int z, x;
+            int x, y;
 
             bool running_file=false;
             bool do_detect = false;
@@ -312,8 +310,7 @@ namespace CaldeBex
                 }
                 catch (Exception e)
                 {
-                    my_exception = e;
-                    MessageBox.Show("Unable to open manufacturing log file - " + my_exception.Message.ToString(), "File error");
+                    MessageBox.Show("Unable to open manufacturing log file - " + e.Message, "File error");
                     m_programmaticEnableOfMFGLog = false;
                 }
             }
@@ -399,13 +396,13 @@ namespace CaldeBex
                 try
                 {
                     x = Module1.GetIntForKey(m_appSettings, "WindowPositionX");
-                    z = Module1.GetIntForKey(m_appSettings, "WindowPositionY");
+                    y = Module1.GetIntForKey(m_appSettings, "WindowPositionY");
                     // Negative saved coordinates mean no usable position, so the window is
                     // centred.
-                    if ((x >= 0) && (z >= 0))
+                    if ((x >= 0) && (y >= 0))
                     {
                         StartPosition = FormStartPosition.Manual;
-                        Location = new Point(x, z);
+                        Location = new Point(x, y);
                     }
                     else
                     {
@@ -427,16 +424,16 @@ namespace CaldeBex
                 {
                     m_simulatedDistanceStops = new string[0];
                     x = 0;
-                    log_file = Module1.GetStringArg(args, "distance");
-                    line_file=new StreamReader(log_file);
-                    while (!line_file.EndOfStream)
+                    input_file = Module1.GetStringArg(args, "distance");
+                    distance_file=new StreamReader(input_file);
+                    while (!distance_file.EndOfStream)
                     {
-                        buffer = line_file.ReadLine();
+                        buffer = distance_file.ReadLine();
                         Array.Resize(ref m_simulatedDistanceStops, m_simulatedDistanceStops.Length + 1);
                         m_simulatedDistanceStops[x] = buffer;
                         ++x;
                     }
-                    line_file.Close();
+                    distance_file.Close();
                     running_file=true;
                 }
                 catch(Exception)
@@ -451,8 +448,8 @@ namespace CaldeBex
                     status_display = new MFGStatus();
                     status_display.Show();
                     status_display.BringToFront();
-                    log_file = Module1.GetStringArg(args, "comfile");
-                    m_comFile = new StreamReader(log_file);
+                    input_file = Module1.GetStringArg(args, "comfile");
+                    m_comFile = new StreamReader(input_file);
                     running_file = true;
 
                     // Each comfile line is split on spaces into an argument list and run as a full
@@ -463,9 +460,9 @@ namespace CaldeBex
                         while (!m_comFile.EndOfStream)
                         {
                             item = m_comFile.ReadLine();
-                            comma_delim = new char[1];
-                            comma_delim[0] = ' ';
-                            line_parms = item.Split(comma_delim);
+                            space_delim = new char[1];
+                            space_delim[0] = ' ';
+                            line_parms = item.Split(space_delim);
 
                             m_comPort.ClosePort();
                             status_display.PostString("Testing...");
@@ -569,10 +566,7 @@ namespace CaldeBex
         /// </summary>
         private void SetGPIO(int port, int setting)
         {
-            int gpio_setting = setting;
-            int gpio_port = port;
-
-            string command_response = m_comPort.SendCommandWithSingleLineResponse("sg" + gpio_port + "," + gpio_setting);
+            string command_response = m_comPort.SendCommandWithSingleLineResponse("sg" + port + "," + setting);
             
             if (GetErrorCode(command_response) == 23)
             {
@@ -582,17 +576,15 @@ namespace CaldeBex
 
         private void UpdateGPIO_RA0()
         {
-            const bool t = true;
-
             // m_disableGPIOUpdates lets code set the radio buttons without sending commands back
             // to the device.
             if (!m_disableGPIOUpdates)
             {
-                if (rdbRA0Low.Checked == t)
+                if (rdbRA0Low.Checked)
                 {
                     SetGPIO(0, 0);
                 }
-                else if (rdbRA0High.Checked == t)
+                else if (rdbRA0High.Checked)
                 {
                     SetGPIO(0, 1);
                 }
@@ -605,15 +597,13 @@ namespace CaldeBex
 
         private void UpdateGPIO_RA1()
         {
-            const bool t = true;
-
             if (!m_disableGPIOUpdates)
             {
-                if (rdbRA1Low.Checked == t)
+                if (rdbRA1Low.Checked)
                 {
                     SetGPIO(1, 0);
                 }
-                else if (rdbRA1High.Checked == t)
+                else if (rdbRA1High.Checked)
                 {
                     SetGPIO(1, 1);
                 }
@@ -716,7 +706,7 @@ namespace CaldeBex
                 DoFinalUnitDetection();
                 // The background poll interval depends on baud, so it is rebuilt after the port is
                 // known.
-                CreateBackgroundTimerForBaud(m_comPort.GetBaud());
+                SetPollRateForBaud(m_comPort.GetBaud());
             }
 
             m_detectingLensController = false; // release this late so things like auto reporting can't start until we're done here
@@ -740,14 +730,13 @@ namespace CaldeBex
             string[] lens_types;
             string aperture1, aperture2;
             double ap1,ap2;
-            string a1zoom,a2zoom;
-            Int32 return_int = 0;
+            string zoom1,zoom2;
 
             ap2 = 0;
             ap1 = 0;
 
-            a1zoom = z1.Replace("mm","");
-            a2zoom = z2.Replace("mm","");
+            zoom1 = z1.Replace("mm","");
+            zoom2 = z2.Replace("mm","");
 
             aperture1 = a1.Replace("f","");
             aperture2 = a2.Replace("f","");
@@ -790,7 +779,7 @@ namespace CaldeBex
                 txtLensType.Visible = true;
             }
 
-                lens_types = DetectLensType(a1zoom, a2zoom, ap1, ap2, focusrange, ref m_allowCollimation, ref m_lensParameters);
+                lens_types = DetectLensType(zoom1, zoom2, ap1, ap2, focusrange, ref m_allowCollimation, ref m_lensParameters);
 
             // Suppresses the combo box's selection-changed handling while its items are rebuilt
             // programmatically.
@@ -829,16 +818,11 @@ namespace CaldeBex
             {
                 if (ap2 != 0)
                 {
-                    double ap2c,ap1c;
-                    ap2c = ap2;
-                    ap1c = ap1;
-                    txtLensType.Text = a1zoom + "-" + a2zoom + "mm f/" + ap1c.ToString() + "-" + ap2c.ToString();
+                    txtLensType.Text = zoom1 + "-" + zoom2 + "mm f/" + ap1.ToString() + "-" + ap2.ToString();
                 }
                 else
                 {
-                    double ap1c;
-                    ap1c = ap1;
-                    txtLensType.Text = a1zoom + "-" + a2zoom + "mm f/" + ap1c.ToString();
+                    txtLensType.Text = zoom1 + "-" + zoom2 + "mm f/" + ap1.ToString();
                 }
 
                     m_currentLensName = txtLensType.Text;
@@ -860,7 +844,7 @@ namespace CaldeBex
 
             m_disableLensCombo = false;
 
-            return return_int;
+            return 0;
         }
 
         /// <summary>
@@ -900,26 +884,26 @@ namespace CaldeBex
         private int GetIndexFromIris(double aperture)
         {
             int i = 0;
-            double d1;
+            double iris;
             // The tolerance scales with the aperture, for example 4.0 / 200 = 0.02. Larger
             // f-numbers, whose index steps are wider, still match.
             double tolerance = aperture / 200;
             int second_i;
             do
             {
-                d1 = GetIrisFromIndex(i);
+                iris = GetIrisFromIndex(i);
 
-                if (TestFloatingPointEquivalency(aperture, d1, tolerance))
+                if (TestFloatingPointEquivalency(aperture, iris, tolerance))
                 {
                     return i;
                 }
                 // The table rises with i, so the first entry above the target brackets it with the
                 // previous entry. i > 0 keeps second_i from going negative when the target lies
                 // below index 0.
-                if ((d1 > aperture) && i > 0)
+                if ((iris > aperture) && i > 0)
                 {
                     second_i = i - 1;
-                    if ((aperture - GetIrisFromIndex(second_i)) < (d1 - aperture))
+                    if ((aperture - GetIrisFromIndex(second_i)) < (iris - aperture))
                     {
                         return second_i;
                     }
@@ -940,7 +924,7 @@ namespace CaldeBex
         private double GetIrisFromIndex(int i)
         {
             double x = ((Convert.ToDouble(i) - 8) * 0.0625f);
-            return System.Math.Pow((double)2, x);
+            return System.Math.Pow(2.0, x);
         }
 
         /// <summary>
@@ -1021,35 +1005,34 @@ namespace CaldeBex
         /// across calls unless reset. Any read or parse failure ends the scan and returns the
         /// matches found so far, possibly an empty array.
         /// </summary>
-        private string[] DetectLensType(string d1, string d2, double ff1, double ff2, string frange, ref bool[] collimation_allowed, ref string[] lens_parms)
+        private string[] DetectLensType(string zoom1, string zoom2, double ff1, double ff2, string frange, ref bool[] collimation_allowed, ref string[] lens_parms)
         {
             int i;
             string[] the_file;
             int c;
 
-            double result_number, expected_number;
+            double listed_low, listed_high;
             bool ok;
-            string string_number;
+            string listed_fnumber;
             string fstring;
             string zoom_string;
 
-            string[] projected_return = new string[0];
+            string[] lens_names = new string[0];
             string frange2;
             int lastint_range;
-            double smallest,largest;
-            string framerate;
+            double listed_span, measured_span;
             int d1int, d2int;
             int fm1int, fm2int;
 
             // A prime lens is written with a leading space, " 50mm", so it does not match inside
             // zoom entries such as "24-50mm".
-            if (d1 == d2)
+            if (zoom1 == zoom2)
             {
-                zoom_string = " " + d1 + "mm";
+                zoom_string = " " + zoom1 + "mm";
             }
             else
             {
-                zoom_string = d1 + "-" + d2 + "mm";
+                zoom_string = zoom1 + "-" + zoom2 + "mm";
             }
 
             if (ff1 == 0)
@@ -1079,13 +1062,12 @@ namespace CaldeBex
                 fstring = fstring.Replace(".0", "");
             }
 
-            framerate = "";
-            frange2 = framerate;
+            frange2 = "";
 
             // The focus range is reduced to its span fmax - fmin and written in the lens list's
             // own "r:" form. For example fmin:100 fmax:1100 gives "r:1000". If either field is
             // missing, frange2 stays "" and the range check below is skipped.
-            if (frange != framerate)
+            if (frange != "")
             {
                 try
                 {
@@ -1123,26 +1105,26 @@ namespace CaldeBex
                                 d1int = the_file[i].IndexOf("f/");
                                 d2int = d1int + 2;
                                 fm1int = the_file[i].IndexOf(" ",d2int);
-                                string_number = the_file[i].Substring(d2int, fm1int - d1int - 2);
-                                d1int = string_number.IndexOf("-");
+                                listed_fnumber = the_file[i].Substring(d2int, fm1int - d1int - 2);
+                                d1int = listed_fnumber.IndexOf("-");
                                 if (d1int == -1)
                                 {
-                                    result_number = Convert.ToDouble(string_number);
-                                    if (!TestFloatingPointEquivalency(result_number, ff1))
+                                    listed_low = Convert.ToDouble(listed_fnumber);
+                                    if (!TestFloatingPointEquivalency(listed_low, ff1))
                                     {
                                         ok = false;
                                     }
                                 }
                                 else
                                 {
-                                    result_number = Convert.ToDouble(string_number.Substring(0, d1int));
-                                    expected_number = Convert.ToDouble(string_number.Substring(d1int + 1));
+                                    listed_low = Convert.ToDouble(listed_fnumber.Substring(0, d1int));
+                                    listed_high = Convert.ToDouble(listed_fnumber.Substring(d1int + 1));
                                     // With only one aperture reading, the lens matches when that
                                     // reading lies inside the listed range. With two readings,
                                     // both ends must match the listed pair within 0.001.
                                     if (ff2 == 0)
                                     {
-                                        if ((result_number <= ff1) && (ff1 <= expected_number))
+                                        if ((listed_low <= ff1) && (ff1 <= listed_high))
                                         {
                                             ok = ok;
                                         }
@@ -1151,7 +1133,7 @@ namespace CaldeBex
                                             ok = false;
                                         }
                                     }
-                                    else if ((TestFloatingPointEquivalency(result_number, ff1)) && (TestFloatingPointEquivalency(expected_number, ff2)))
+                                    else if ((TestFloatingPointEquivalency(listed_low, ff1)) && (TestFloatingPointEquivalency(listed_high, ff2)))
                                     {
                                         ok = ok;
                                     }
@@ -1171,14 +1153,14 @@ namespace CaldeBex
                             lastint_range = Convert.ToInt32(GetField("r:", the_file[i]));
                             d2int = Convert.ToInt32(GetField("r:", frange2));
 
-                            smallest = lastint_range;
-                            largest = d2int;
+                            listed_span = lastint_range;
+                            measured_span = d2int;
 
                             // The list's span and the measured span must agree within ±10%. Listed
                             // r:1000 accepts measured 900..1100. On a mismatch the line is
                             // rejected at once, and i is advanced here because continue skips the
                             // increment at the loop end.
-                            if ((smallest * 0.9 <= largest) && (largest <= smallest * 1.1))
+                            if ((listed_span * 0.9 <= measured_span) && (measured_span <= listed_span * 1.1))
                             {
                             }
                             else
@@ -1191,7 +1173,7 @@ namespace CaldeBex
 
                         if (ok == true)
                         {
-                            Array.Resize(ref projected_return, projected_return.Length + 1);
+                            Array.Resize(ref lens_names, lens_names.Length + 1);
                             Array.Resize(ref collimation_allowed, collimation_allowed.Length + 1);
                             Array.Resize(ref lens_parms, lens_parms.Length + 1);
 
@@ -1214,13 +1196,13 @@ namespace CaldeBex
                             if (fm1int == -1)
                             {
                                 lens_parms[c] = "";
-                                projected_return[c] = the_file[i];
+                                lens_names[c] = the_file[i];
                                 c = c + 1;
                             }
                             else
                             {
                                 lens_parms[c] = the_file[i].Substring(fm1int + 2);
-                                projected_return[c] = the_file[i].Substring(0, fm1int);
+                                lens_names[c] = the_file[i].Substring(0, fm1int);
                                 c = c + 1;
                             }
                         }
@@ -1231,7 +1213,7 @@ namespace CaldeBex
             catch (Exception)
             {
             }
-            return projected_return;
+            return lens_names;
         }
 
         #endregion
@@ -1240,7 +1222,6 @@ namespace CaldeBex
 
         private void configureDeviceToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            const bool t = true;
             ConfigureForm cf;
             ConfigureFormSettings cfs = new ConfigureFormSettings();
             int config_result;
@@ -1256,7 +1237,7 @@ namespace CaldeBex
 
                 // These modes are still written to the device, so the warning is informational
                 // only.
-                if ((cfs.verbose_mode == t) || (cfs.legacy_mode == t))
+                if (cfs.verbose_mode || cfs.legacy_mode)
                 {
                     MessageBox.Show("Verbose mode and legacy mode are not valid in this application, but will be programmed into the device and will be active after a device reset.", "Attention");
                 }
@@ -1285,7 +1266,7 @@ namespace CaldeBex
                     DoFinalUnitDetection();
                 }
 
-                CreateBackgroundTimerForBaud(m_comPort.GetBaud());
+                SetPollRateForBaud(m_comPort.GetBaud());
             }
 
             if (cf != null)
