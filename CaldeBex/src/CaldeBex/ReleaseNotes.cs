@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace CaldeBex {
@@ -18,27 +17,27 @@ namespace CaldeBex {
 		#region Private Methods
 
         private void DoMyInitializations(String root_url) {
-			String s1 = null;
+			String notes = null;
 			this.rtbNotes.Text = "Please wait. Loading...";
 			try {
-				using WebClient _myWebClient = new WebClient();
-				Uri uri1 = new Uri(root_url + "/" + "products/lens_controller/release_notes/Mellaria Release Notes.rtfd/TXT.rtf");
-				_myWebClient.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
+				using WebClient client = new WebClient();
+				Uri notesUri = new Uri(root_url + "/" + "products/lens_controller/release_notes/Mellaria Release Notes.rtfd/TXT.rtf");
+				client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
 				// Outer loop in case we do not get valid notes
 				for (int i = 0; i < 2; i++) {
-					using Stream stream = _myWebClient.OpenRead(uri1);
+					using Stream stream = client.OpenRead(notesUri);
 					using StreamReader sr = new StreamReader(stream);
-					s1 = sr.ReadToEnd();
+					notes = sr.ReadToEnd();
 					stream.Close();
 					sr.Close();
 					// Both attempts returning an empty body fall through to the error message
 					// below.
-					if (s1 != null && s1 != "") {
+					if (notes != null && notes != "") {
 						break;
 					}
 				}
-				if (s1 != null && s1 != "") {
-					this.rtbNotes.Rtf = Module1.DeleteRTFTag(s1, "mellaria450.bmp", 2);
+				if (notes != null && notes != "") {
+					this.rtbNotes.Rtf = Module1.DeleteRTFTag(notes, "mellaria450.bmp", 2);
 				} else {
 					this.rtbNotes.Text = "There was an error while retrieving the release notes from the server.";
 				}
@@ -52,13 +51,13 @@ namespace CaldeBex {
   		#region Public Constructors
 
 		public ReleaseNotes(String root_url) {
-            bool flag1 = false;
+            bool constructionSucceeded = false;
 			try {
 				this.InitializeComponent();
 				this.DoMyInitializations(root_url);
-				flag1 = true;
+				constructionSucceeded = true;
 			} finally {
-				if (flag1==false) {
+				if (!constructionSucceeded) {
 					base.Dispose(true);
 				}
 			}
@@ -68,12 +67,11 @@ namespace CaldeBex {
 
 		#region Protected Methods
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+        protected override void Dispose(bool disposing) {
 			if (disposing) {
  				try {
-					System.ComponentModel.Container cont1 = this.components;
-					if (cont1 != null) {
-						((IDisposable)cont1).Dispose();
+					if (this.components != null) {
+						this.components.Dispose();
 					}
 				} finally {
 					// Runs even when disposing the components throws.
@@ -89,11 +87,10 @@ namespace CaldeBex {
 		#region Private Methods
 
 		private void InitializeComponent() {
-			System.Drawing.Color color = System.Drawing.SystemColors.Window;
 			this.rtbNotes = new System.Windows.Forms.RichTextBox();
             this.cmdOK = new System.Windows.Forms.Button();
 			this.SuspendLayout();
-			this.rtbNotes.BackColor = color;
+			this.rtbNotes.BackColor = System.Drawing.SystemColors.Window;
 			this.rtbNotes.Location = new System.Drawing.Point(15, 20);
 			this.rtbNotes.Name = "rtbNotes";
 			this.rtbNotes.ReadOnly = true;

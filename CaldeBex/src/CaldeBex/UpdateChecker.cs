@@ -111,7 +111,7 @@ namespace CaldeBex
 				try
 				{
 					client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
-					string s =  client.DownloadString(libdownload).ToUpper();
+					client.DownloadString(libdownload);
 					client.DownloadFile(libdownload, Dialog.FileName);
 				}
 				catch(Exception ex)
@@ -216,10 +216,10 @@ namespace CaldeBex
 
 		private int checkMainVersion(string root_url)
 		{
-			string ftpContent;
+			string versionText;
 			int attempt;
 
-			ftpContent = null;
+			versionText = null;
 
 			using WebClient client = new WebClient();
 
@@ -234,27 +234,27 @@ namespace CaldeBex
 					// attempt to download the version file
 					using Stream stream = client.OpenRead(file);
 					using StreamReader reader = new StreamReader(stream);
-					ftpContent = reader.ReadToEnd();
+					versionText = reader.ReadToEnd();
 					stream.Close();
 					reader.Close();
-					if(ftpContent != null && ftpContent != "")
+					if(versionText != null && versionText != "")
 					{
 						break;
 					}
 				}
-				if(ftpContent != null && ftpContent != "")
+				if(versionText != null && versionText != "")
 				{
 					int start;
 					string ver;
 
 					// look for the App Name - this is module PCBEIDeviceInterface
 					// PCBEIDeviceInterface:downloadUrl=;version=1.1.8.0;name=DRAMEREX Interface;CR
-					start = ftpContent.IndexOf("PCBEIDeviceInterface");
+					start = versionText.IndexOf("PCBEIDeviceInterface");
 
 					// get the download url and the version of our app
-					m_appDownloadURL = Module1.GetFieldFromDictionary(ftpContent.Substring(start), "downloadurl");
+					m_appDownloadURL = Module1.GetFieldFromDictionary(versionText.Substring(start), "downloadurl");
 
-					ver = Module1.GetFieldFromDictionary(ftpContent.Substring(start), "version");
+					ver = Module1.GetFieldFromDictionary(versionText.Substring(start), "version");
 
 					if(m_appDownloadURL == "")
 					{
@@ -309,7 +309,7 @@ namespace CaldeBex
 
 		private int checkLibraryVersion(string root_url)
 		{
-			string ftpContent = null;
+			string versionText = null;
 			string letter_version;
 			int attempt;
 			string devLibName;
@@ -331,34 +331,34 @@ namespace CaldeBex
 					// attempt to download the version file
 					using Stream stream = client.OpenRead(file);
 					using StreamReader reader = new StreamReader(stream);
-					ftpContent = reader.ReadToEnd();
+					versionText = reader.ReadToEnd();
 					stream.Close();
 					reader.Close();
-					if(ftpContent != null && ftpContent != "")
+					if(versionText != null && versionText != "")
 					{
 						break;
 					}
 				}
 
-				if(ftpContent != null && ftpContent != "")
+				if(versionText != null && versionText != "")
 				{
 					upgradeAvailable = false;
 
-					if(ftpContent.Contains(Module1.ReplaceSpacesWithUnderscores(m_libraryName)))
+					if(versionText.Contains(Module1.ReplaceSpacesWithUnderscores(m_libraryName)))
 					{
 						devLibName = m_libraryName;
 						// save this for device sorting
 						m_libraryDownloadName = devLibName;
 
-                        ftpContent = ftpContent.Substring(ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(m_libraryName)), ftpContent.IndexOf("};", ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName))) - ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(m_libraryName)));
+                        versionText = versionText.Substring(versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(m_libraryName)), versionText.IndexOf("};", versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName))) - versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(m_libraryName)));
 					}
-					else if(ftpContent.Contains(Module1.ReplaceSpacesWithUnderscores("Canon EF-232 Library")))
+					else if(versionText.Contains(Module1.ReplaceSpacesWithUnderscores("Canon EF-232 Library")))
 					{
 						devLibName = "Canon EF-232 Library";
 						// save this for device sorting
 						m_libraryDownloadName = devLibName;
 
-                        ftpContent = ftpContent.Substring(ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName)), ftpContent.IndexOf("};", ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName))) - ftpContent.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName)));
+                        versionText = versionText.Substring(versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName)), versionText.IndexOf("};", versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName))) - versionText.IndexOf(Module1.ReplaceSpacesWithUnderscores(devLibName)));
 					}
 					else
 					{
@@ -366,12 +366,12 @@ namespace CaldeBex
 						return(1);
 					}
 
-					// at this point ftpContent points to just the block with the lib we are interested in
-					numericalVersion = Module1.GetFieldFromDictionary(ftpContent, "numericalversion");
-					letter_version = Module1.GetFieldFromDictionary(ftpContent, "letterversion");
-					m_libraryFilename = Module1.GetFieldFromDictionary(ftpContent, "filename");
+					// at this point versionText points to just the block with the lib we are interested in
+					numericalVersion = Module1.GetFieldFromDictionary(versionText, "numericalversion");
+					letter_version = Module1.GetFieldFromDictionary(versionText, "letterversion");
+					m_libraryFilename = Module1.GetFieldFromDictionary(versionText, "filename");
 
-					m_libraryDownloadURL = Module1.GetFieldFromDictionary(ftpContent, "downloadurl");
+					m_libraryDownloadURL = Module1.GetFieldFromDictionary(versionText, "downloadurl");
 					if(m_libraryDownloadURL == "" || m_libraryFilename == "")
 					{
 						SetLibraryStatusText("Could Not Access Library Server");
@@ -446,7 +446,7 @@ namespace CaldeBex
 
 		private int checkReleaseNotes(string root_url)
 		{
-			string ftpContent = null;
+			string notesText = null;
 			int attempt;
 
 			WebClient client = new WebClient();
@@ -461,16 +461,16 @@ namespace CaldeBex
 					// attempt to download the version file
 					Stream stream = client.OpenRead(releaseNotes);
 					StreamReader reader = new StreamReader(stream);
-					ftpContent = reader.ReadToEnd();
+					notesText = reader.ReadToEnd();
 					stream.Close();
 					reader.Close();
-					if(ftpContent != null && ftpContent != "")
+					if(notesText != null && notesText != "")
 					{
 						break;
 					}
 				}
 
-				if(ftpContent != null && ftpContent != "")
+				if(notesText != null && notesText != "")
 				{
 					m_releaseNotesURL = root_url;
 					EnableReleaseNotes();
@@ -512,9 +512,9 @@ namespace CaldeBex
                 SetAppStatusText("Contacting Primary Server...");
                 SetLibraryStatusText("Contacting Primary Server...");
 
-                int appresult = checkMainVersion("https://www.lensvendor.example");
-                int libresult = checkLibraryVersion("https://www.lensvendor.example");
-                int releaseNotesresult = checkReleaseNotes("https://www.lensvendor.example");
+                checkMainVersion("https://www.lensvendor.example");
+                checkLibraryVersion("https://www.lensvendor.example");
+                checkReleaseNotes("https://www.lensvendor.example");
             }
             catch (Exception e)
             {
