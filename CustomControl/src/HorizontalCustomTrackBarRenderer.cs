@@ -70,23 +70,23 @@ namespace CustomControl {
       Color border_color_shadow = ControlPaint.Light(_trackBar.TrackBorderColor, 1.1f);
 
       // draw border
-      using (Brush border_border = new SolidBrush(border_color)) {
-        using (Pen borderline_border = new Pen(border_border)) {
+      using (Brush border_brush = new SolidBrush(border_color)) {
+        using (Pen border_pen = new Pen(border_brush)) {
           // The top edge is inset 1 px at each end, leaving the corners unpainted for a rounded
           // look.
-          g.DrawLine(borderline_border,
+          g.DrawLine(border_pen,
                           g.ClipBounds.X + 1,
                           g.ClipBounds.Y,
                           g.ClipBounds.X + g.ClipBounds.Width - 2,
                           g.ClipBounds.Y);
           // The side edges use the border colour for the upper half and the shadow colour for the
           // lower half.
-          g.FillRectangle(border_border,
+          g.FillRectangle(border_brush,
                          g.ClipBounds.X,
                          g.ClipBounds.Y + 1,
                          1,
                          g.ClipBounds.Height / 2);
-          g.FillRectangle(border_border,
+          g.FillRectangle(border_brush,
                          g.ClipBounds.X + g.ClipBounds.Width - 1,
                          g.ClipBounds.Y + 1,
                          1,
@@ -95,9 +95,9 @@ namespace CustomControl {
       }
 
       // draw highlight
-      using (Brush highlight_border = new SolidBrush(border_color_highlight)) {
-        using (Pen highlightline_border = new Pen(highlight_border)) {
-          g.DrawLine(highlightline_border,
+      using (Brush highlight_brush = new SolidBrush(border_color_highlight)) {
+        using (Pen highlight_pen = new Pen(highlight_brush)) {
+          g.DrawLine(highlight_pen,
                           g.ClipBounds.X + 1,
                           g.ClipBounds.Y + 1,
                           g.ClipBounds.X + g.ClipBounds.Width - 2,
@@ -106,19 +106,19 @@ namespace CustomControl {
       }
 
       // draw shadow
-      using (Brush shadow_border = new SolidBrush(border_color_shadow)) {
-        using (Pen shadowline_border = new Pen(shadow_border)) {
-          g.DrawLine(shadowline_border,
+      using (Brush shadow_brush = new SolidBrush(border_color_shadow)) {
+        using (Pen shadow_pen = new Pen(shadow_brush)) {
+          g.DrawLine(shadow_pen,
                           g.ClipBounds.X + 1,
                           g.ClipBounds.Y + g.ClipBounds.Height - 1,
                           g.ClipBounds.X + g.ClipBounds.Width - 2,
                           g.ClipBounds.Y + g.ClipBounds.Height - 1);
-          g.FillRectangle(shadow_border,
+          g.FillRectangle(shadow_brush,
                       g.ClipBounds.X,
                       g.ClipBounds.Y + g.ClipBounds.Height - g.ClipBounds.Height / 2,
                       1,
                       g.ClipBounds.Height / 2 - 1);
-          g.FillRectangle(shadow_border,
+          g.FillRectangle(shadow_brush,
                          g.ClipBounds.X + g.ClipBounds.Width - 1,
                          g.ClipBounds.Y + g.ClipBounds.Height - g.ClipBounds.Height / 2,
                          1,
@@ -155,8 +155,8 @@ namespace CustomControl {
 
           // draw highlight area
           if (pixel_from != pixel_to) {
-            using (Brush highlight_area = new SolidBrush(_trackBar.TrackFillColor)) {
-              g.FillRectangle(highlight_area,
+            using (Brush fill_brush = new SolidBrush(_trackBar.TrackFillColor)) {
+              g.FillRectangle(fill_brush,
                               g.ClipBounds.X + pixel_from,
                               g.ClipBounds.Y + 2,
                               pixel_to - pixel_from,
@@ -230,7 +230,7 @@ namespace CustomControl {
       // paint the ticks
       int pixel_loc = TrackValueToPixelLocation(_trackBar.Minimum);
 
-      int num_checks = 0;   // number of ticks to draw.
+      int num_ticks = 0;   // number of ticks to draw.
 
       double delta = 1;     // # of pixels between each tick.
 
@@ -239,22 +239,22 @@ namespace CustomControl {
       // Range count is ceil((max - min) / frequency) + 1, at least 2. For 0..10 with frequency 3
       // that gives 5, but the loop stops at the first tick that reaches the maximum.
       if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Range) {
-        num_checks = (int)Math.Ceiling(((double)_trackBar.Maximum - (double)_trackBar.Minimum) / (double)(_trackBar.TickFrequency)) + 1;
-        if (num_checks <= 2) num_checks = 2;
+        num_ticks = (int)Math.Ceiling(((double)_trackBar.Maximum - (double)_trackBar.Minimum) / (double)(_trackBar.TickFrequency)) + 1;
+        if (num_ticks <= 2) num_ticks = 2;
       } else if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Number) {
         // Number spreads NumTicks evenly across TickFieldWidth. For example, 5 ticks over 100 px
         // are placed 25 px apart.
-        num_checks = _trackBar.NumTicks;
-        if (num_checks <= 2) num_checks = 2;
+        num_ticks = _trackBar.NumTicks;
+        if (num_ticks <= 2) num_ticks = 2;
 
-        delta = (double)(_trackBar.TickFieldWidth) / (double)(num_checks - 1);
+        delta = (double)(_trackBar.TickFieldWidth) / (double)(num_ticks - 1);
       } else if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Custom) {
         if (tick_array != null) {
-          num_checks = tick_array.Length;
+          num_ticks = tick_array.Length;
         }
 
         // A null or empty custom array draws nothing.
-        if (num_checks == 0) {
+        if (num_ticks == 0) {
           return;
         }
       } else {
@@ -262,7 +262,7 @@ namespace CustomControl {
       }
 
       // Counts above 50000 skip drawing entirely, which bounds the cost of a paint.
-      if (num_checks > 50000) {
+      if (num_ticks > 50000) {
         return;
       }
 
@@ -273,9 +273,9 @@ namespace CustomControl {
 
       int tick_height = _trackBar.TickHeight;
 
-      // Slot the checkmark for the start.
+      // Slot the tick for the start.
       Rectangle tick_rect;
-      for (int i = 0; i < num_checks; ++i) {
+      for (int i = 0; i < num_ticks; ++i) {
         if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Range) {
           tick_rect = new Rectangle(
                                 TrackValueToPixelLocation((i * _trackBar.TickFrequency) + _trackBar.Minimum) - (tick_width / 2),
@@ -311,10 +311,10 @@ namespace CustomControl {
         }
       }
 
-      // Slot the checkmark for the end.
+      // Slot the tick for the end.
       if (tick_source != CustomTrackBar.CustomTrackBarTickSource.Custom) {
         if (drew_max == false) {
-          if (num_checks > 1) {
+          if (num_ticks > 1) {
             if (tick_source == CustomTrackBar.CustomTrackBarTickSource.Range) {
               tick_rect = new Rectangle(
                                     TrackValueToPixelLocation(_trackBar.Maximum) - (tick_width / 2),
@@ -398,7 +398,7 @@ namespace CustomControl {
     ///</summary>
     public override Rectangle GetSliderRectangle(int sliderValue) {
       // The button is centred horizontally on the value's pixel.
-      int pixel_loc = TrackValueToPixelLocation((int)sliderValue);
+      int pixel_loc = TrackValueToPixelLocation(sliderValue);
 
       double real_x = pixel_loc - ((double)_trackBar.SliderButtonSize.Width / 2);
       int adjusted_x = (int)real_x;
