@@ -28,8 +28,6 @@ namespace CaldeBex {
 					using Stream stream = client.OpenRead(notesUri);
 					using StreamReader sr = new StreamReader(stream);
 					notes = sr.ReadToEnd();
-					stream.Close();
-					sr.Close();
 					// Both attempts returning an empty body fall through to the error message
 					// below.
 					if (notes != null && notes != "") {

@@ -235,8 +235,6 @@ namespace CaldeBex
 					using Stream stream = client.OpenRead(file);
 					using StreamReader reader = new StreamReader(stream);
 					versionText = reader.ReadToEnd();
-					stream.Close();
-					reader.Close();
 					if(versionText != null && versionText != "")
 					{
 						break;
@@ -332,8 +330,6 @@ namespace CaldeBex
 					using Stream stream = client.OpenRead(file);
 					using StreamReader reader = new StreamReader(stream);
 					versionText = reader.ReadToEnd();
-					stream.Close();
-					reader.Close();
 					if(versionText != null && versionText != "")
 					{
 						break;
