@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -19,7 +20,8 @@ namespace Tests
                     Assert.Equal("COM3:115200", port.DetectLensController(new string[0], false, null));
                     Assert.Equal("OK", port.SendCommandWithSingleLineResponse("fa2000"));
                     Assert.Equal("fmin:1200 fmax:3700 current:2000", port.SendCommandWithSingleLineResponse("fp"));
-                    port.SendCommand("\rex", 0);
+                    // written once the wait has begun, so the reply cannot come before it
+                    new Thread(() => { Thread.Sleep(200); port.SendCommandWithNoResponse("\rex", true); }).Start();
                     Assert.True(port.WaitForResponses(new[] { "No library found", "In bootloader" }, 1000));
                     Assert.False(port.WaitForResponse("OK", 100));
                     controller.Dispose();
